@@ -32,7 +32,7 @@ partial class CounselorExporter
             var pkg = (cand.StartsWith("/Game/") ? "SummerCamp/Content/" + cand["/Game/".Length..] : cand) + ".uasset";
             // Package keys are compared case-insensitively, so a casing difference between the
             // female and male names still matches.
-            var hit = ev.Files.Keys.FirstOrDefault(k => k.Equals(pkg, StringComparison.OrdinalIgnoreCase));
+            var hit = provider.Files.Keys.FirstOrDefault(k => k.Equals(pkg, StringComparison.OrdinalIgnoreCase));
             if (hit != null) return "/Game/" + hit["SummerCamp/Content/".Length..^".uasset".Length];
         }
         return null;
@@ -40,7 +40,7 @@ partial class CounselorExporter
 
     private void WriteAnimations(Info info, USkeleton skeleton, IEnumerable<string> animations, string dir, ICollection<string> keepRoot, Func<string, string?>? counterpart = null)
     {
-        Directory.CreateDirectory(Path.Combine(ew, dir));
+        Directory.CreateDirectory(Path.Combine(outDir, dir));
         var matched = 0;
         foreach (var animation in animations)
         {
@@ -64,7 +64,7 @@ partial class CounselorExporter
             var montageWindows = Windows(anim);
             var montageCurves = MontageCurves(anim);
             var montageSections = Sections(anim);
-            var blendIn = (ev.LoadPackageObject(anim + "." + anim.Split('/')[^1]) as UAnimMontage)?.GetOrDefault<FStructFallback>("BlendIn")?.GetOrDefault<float?>("BlendTime");
+            var blendIn = (provider.LoadPackageObject(anim + "." + anim.Split('/')[^1]) as UAnimMontage)?.GetOrDefault<FStructFallback>("BlendIn")?.GetOrDefault<float?>("BlendTime");
             var female = 0;
             var segments = SegmentStarts(anim);
             var si = 0;
@@ -152,9 +152,9 @@ partial class CounselorExporter
             {
                 Bone1 = inst.GetOrDefault<FName>("ConstraintBone1").Text,
                 Bone2 = inst.GetOrDefault<FName>("ConstraintBone2").Text,
-                Swing1 = ez(cone, "Swing1Motion", "Swing1LimitDegrees"),
-                Swing2 = ez(cone, "Swing2Motion", "Swing2LimitDegrees"),
-                Twist = ez(twist, "TwistMotion", "TwistLimitDegrees"),
+                Swing1 = LimitDegrees(cone, "Swing1Motion", "Swing1LimitDegrees"),
+                Swing2 = LimitDegrees(cone, "Swing2Motion", "Swing2LimitDegrees"),
+                Twist = LimitDegrees(twist, "TwistMotion", "TwistLimitDegrees"),
                 Pri1 = Axis(inst, "PriAxis1", new float[] { 1, 0, 0 }), Sec1 = Axis(inst, "SecAxis1", new float[] { 0, 1, 0 }),
                 Pri2 = Axis(inst, "PriAxis2", new float[] { 1, 0, 0 }), Sec2 = Axis(inst, "SecAxis2", new float[] { 0, 1, 0 }),
             });
@@ -199,8 +199,8 @@ partial class CounselorExporter
 
     private void Save(Info info, string dir)
     {
-        Directory.CreateDirectory(Path.Combine(ew, dir));
-        File.WriteAllText(Path.Combine(ew, dir, info.Name + ".json"), JsonConvert.SerializeObject(info, Formatting.Indented));
+        Directory.CreateDirectory(Path.Combine(outDir, dir));
+        File.WriteAllText(Path.Combine(outDir, dir, info.Name + ".json"), JsonConvert.SerializeObject(info, Formatting.Indented));
         Console.WriteLine($"{info.Name}: {info.Parts.Count} parts, {info.Animations.Count} animations");
     }
 

@@ -18,7 +18,7 @@ partial class CounselorExporter
 	public void ExportKiller(string blueprint, IEnumerable<string> animations, ICollection<string> keepRoot
 	)
 	{
-		var cls = ev.LoadPackageObject<UBlueprintGeneratedClass>(
+		var cls = provider.LoadPackageObject<UBlueprintGeneratedClass>(
 			$"{blueprint}.{blueprint.Split('/')[^1]}_C"
 		);
 		var cdo = cls.ClassDefaultObject.Load()!;
@@ -27,7 +27,7 @@ partial class CounselorExporter
 		// Mesh from the Mesh component
 		var mesh_component = Component(cdo, "Mesh")!;
 		var mesh = Inherited<FPackageIndex>(mesh_component, "SkeletalMesh").Load<USkeletalMesh>()!;
-		ex(mesh);
+		queue(mesh);
 		info.Body = MeshFile(mesh);
 		info.MeshTransform = Xf(
 			Inherited<FVector>(mesh_component, "RelativeLocation"),
@@ -41,16 +41,16 @@ partial class CounselorExporter
 		SubMesh("Mask", Component(cdo, "JasonSkeletalMask"));
 
 		// Hair mesh variable sitting in the same package
-		var hair = ev.LoadPackage(blueprint).GetExports().FirstOrDefault(e => e.Name == "Jason_Hair_GEN_VARIABLE");
+		var hair = provider.LoadPackage(blueprint).GetExports().FirstOrDefault(e => e.Name == "Jason_Hair_GEN_VARIABLE");
 		if (hair != null)
 		{
 			SubMesh("Hair", hair);
 		}
 
 		var weapon_class = cdo.GetOrDefault("WeaponClass", new FSoftObjectPath()).AssetPathName.Text;
-		var weapon_cls = ev.LoadPackageObject<UBlueprintGeneratedClass>(weapon_class);
+		var weapon_cls = provider.LoadPackageObject<UBlueprintGeneratedClass>(weapon_class);
 		var weapon_cdo = weapon_cls.ClassDefaultObject.Load()!;
-		socketName = weapon_cdo.GetOrDefault("HandAttachSocket", new FName()).Text;
+		var socketName = weapon_cdo.GetOrDefault("HandAttachSocket", new FName()).Text;
 		var armed = mesh.Skeleton.Load<USkeleton>()!;
 		var socket = (
 			mesh
@@ -71,7 +71,7 @@ partial class CounselorExporter
 
 		var item_component = Component(weapon_cdo, "ItemMesh3P")!;
 		var weapon = Inherited<FPackageIndex>(item_component, "StaticMesh").Load<UStaticMesh>()!;
-		ex(weapon);
+		queue(weapon);
 		info.Parts.Add(new Part
 		{
 			Name = "Weapon",
@@ -238,16 +238,16 @@ partial class CounselorExporter
 		// Identity block for the menu
 		info.Menu = new JObject
 		{
-			["CharacterName"] = FriendlyTextValue(cls, "CharacterName"),
-			["CharacterTropeName"] = FriendlyTextValue(cls, "CharacterTropeName"),
-			["WeaponName"] = FriendlyTextValue(weapon_cls, "FriendlyName"),
+			["CharacterName"] = ClassText(cls, "CharacterName"),
+			["CharacterTropeName"] = ClassText(cls, "CharacterTropeName"),
+			["WeaponName"] = ClassText(weapon_cls, "FriendlyName"),
 			["WeaponClass"] = weapon_cls.Name,
 			["AllowedWeapons"] = new JArray(
 				(ClassValue<FSoftObjectPath[]>(cls, "AllowedWeaponClasses") ?? Array.Empty<FSoftObjectPath>())
 				.Select(w => w.AssetPathName.Text.Split('.')[^1])
 				.Where(w => w.Length > 0 && w != "None")
 			),
-			["Strengths"] = Strings(""),
+			["Strengths"] = Strings("KillerStrengths"),
 			["Weaknesses"] = Strings("KillerWeaknesses"),
 		};
 
@@ -277,7 +277,7 @@ partial class CounselorExporter
 			"SummerCamp/Content/Cameras/CameraShakes/ImpactShake"
 		})
 		{
-			if (ev.LoadPackageObject<UBlueprintGeneratedClass>($"{shake}.{shake.Split('/')[^1]}_C").ClassDefaultObject.Load() is { } shake_cdo)
+			if (provider.LoadPackageObject<UBlueprintGeneratedClass>($"{shake}.{shake.Split('/')[^1]}_C").ClassDefaultObject.Load() is { } shake_cdo)
 			{
 				info.CameraShakes[shake.Split('/')[^1]] = JObject.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(shake_cdo))["Properties"] ?? new JObject();
 			}
@@ -290,7 +290,7 @@ partial class CounselorExporter
 		// Add missing camera shake properties
 		foreach (var (shake, path) in shakeClasses)
 		{
-			if (info.CameraShakes[shake] == null && ev.TryLoadPackageObject<UBlueprintGeneratedClass>(path, out var camera_shake))
+			if (info.CameraShakes[shake] == null && provider.TryLoadPackageObject<UBlueprintGeneratedClass>(path, out var camera_shake))
 			{
 				if (camera_shake.ClassDefaultObject.Load() is { } camera_shake_cdo)
 				{
@@ -300,6 +300,26 @@ partial class CounselorExporter
 		}
 
 		Save(info, "killers");
+
+		// A skeletal mesh component's mesh as a part, attached at the component's socket.
+		void SubMesh(string name, UObject component)
+		{
+			var part = Inherited<FPackageIndex>(component, "SkeletalMesh").Load<USkeletalMesh>()!;
+			queue(part);
+			info.Parts.Add(new Part
+			{
+				Name = name,
+				File = MeshFile(part),
+				Attach = Inherited<FName?>(component, "AttachSocketName")?.Text ?? "",
+				Transform = Xf(Inherited<FVector>(component, "RelativeLocation"), Inherited<FRotator>(component, "RelativeRotation")),
+				MaterialMap = Overrides(component, part),
+			});
+		}
+
+		bool Socket(UObject? socket) => socket?.GetOrDefault("SocketName", new FName()).Text == socketName;
+
+		// The names in the class-default array property.
+		JArray Strings(string prop) => new((ClassValue<FName[]>(cls, prop) ?? []).Select(n => n.Text));
 	}
 
 	private Dictionary<string, string>? Overrides(UObject comp, USkeletalMesh mesh)
@@ -313,7 +333,7 @@ partial class CounselorExporter
 				continue;
 			}
 
-			ex(over);
+			queue(over);
 			if (mesh.SkeletalMaterials[i].MaterialInterface?.Load() is UMaterialInterface slot && slot.Name != over.Name)
 			{
 				overrides[slot.Name] = over.Name;

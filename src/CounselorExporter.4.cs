@@ -19,7 +19,7 @@ partial class CounselorExporter
         foreach (var p in new[] { "/Game/Characters/Counselors/Gore/DismembermentMasks/UV2_Gore_normal", "/Game/Characters/Counselors/Gore/DismembermentMasks/UV2_Gore_Colormask",
                                   "/Game/Characters/Counselors/Gore/Textures/gore_burn_RGB_mask_01",
                                   "/Game/Characters/Counselors/Gore/GoreCAps/gorecap_meat_D","/Game/Characters/Counselors/Gore/GoreCAps/gorecap_meat_AO","/Game/Characters/Counselors/Gore/GoreCAps/gorecap_meat_normal" })
-            fd(new JObject { ["AssetPathName"] = p }, queue);
+            TexturePath(new JObject { ["AssetPathName"] = p }, queue);
 
         var overrides = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
         var limbMeshes = new Dictionary<string, USkeletalMesh>(StringComparer.OrdinalIgnoreCase);
@@ -53,23 +53,23 @@ partial class CounselorExporter
                 // Takes the name between the quotes. For example, "BlueprintGeneratedClass'Axe_C'"
                 // splits into ["BlueprintGeneratedClass", "Axe_C", ""], and [^2] gives "Axe_C".
                 var fn = w["WeaponType"]?["ObjectName"]?.ToString().Split('\'')[^2];
-                if (fn != null && fd(w["BloodMask"], queue) is { } bm) masks[fn] = bm;
+                if (fn != null && TexturePath(w["BloodMask"], queue) is { } bm) masks[fn] = bm;
             }
             dict[name] = new JObject {
                 ["Parameter"] = p["TextureParameterName"],
-                ["Mask"] = fd(p["LimbUVTexture"], queue),
+                ["Mask"] = TexturePath(p["LimbUVTexture"], queue),
                 ["WeaponMasks"] = masks,
                 ["Elements"] = p["ParentMaterialElementIndices"] ?? new JArray(),
                 ["BoneToHide"] = p["BoneToHide"],
-                ["GoreCap"] = fj(p["ParentLimbGoreCap"], queue),
+                ["GoreCap"] = SkeletalMeshPath(p["ParentLimbGoreCap"], queue),
                 ["GoreCapSocket"] = p["ParentLimbGoreCapSocket"],
                 ["BloodEffect"] = p["ParentLimbBloodEffect"]?["AssetPathName"]?.ToString().Split('.')[^1] is { } be and not ("None" or "") ? be : null,
                 ["EmitterSocket"] = p["ParentLimbEmitterSocket"],
-                ["Limb"] = limbMeshes.TryGetValue(name, out var lm) ? fg(lm, queue) : null,
-                ["LimbCap"] = fh(p["LimbGoreCap"], queue),
-                ["MeshSwaps"] = fe(p["MeshSwaps"], queue),
-                ["LimbBodies"] = lm != null ? ff(lm) : null,
-                ["LimbCapAt"] = lm != null && p["LimbGoreCapSocket"]?.ToString() is { } s and not "None" ? fi(lm, s) : null
+                ["Limb"] = limbMeshes.TryGetValue(name, out var lm) ? QueueMesh(lm, queue) : null,
+                ["LimbCap"] = StaticMeshPath(p["LimbGoreCap"], queue),
+                ["MeshSwaps"] = SwapMeshes(p["MeshSwaps"], queue),
+                ["LimbBodies"] = lm != null ? RagdollJson(lm) : null,
+                ["LimbCapAt"] = lm != null && p["LimbGoreCapSocket"]?.ToString() is { } s and not "None" ? SocketJson(lm, s) : null
             };
         }
         // Null rather than an empty object when the class has no body-part components.
@@ -108,13 +108,13 @@ partial class CounselorExporter
             {
                 // Settings are read from the template when there is one, otherwise from the node
                 // itself.
-                var meta = fm(kv => kv, cdo ?? node);
+                var meta = MergedProps(kv => kv, cdo ?? node, null);
                 result[name] = new JObject
                 {
                     ["Settings"] = meta["MovementBasedSettings"] ?? new JArray(),
                     ["Use2DVelocity"] = meta["bUse2DVelocity"] ?? true,
-                    ["SpringArm"] = fm(on => on.GetOrDefault<FPackageIndex?>("SpringArm")?.Load(), node),
-                    ["Camera"] = fm(on => on.GetOrDefault<FPackageIndex?>("Camera")?.Load(), node)
+                    ["SpringArm"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("SpringArm")?.Load(), node, null),
+                    ["Camera"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("Camera")?.Load(), node, null)
                 };
             }
             foreach (var child in node.GetOrDefault<FPackageIndex[]>("ChildNodes", []))
@@ -133,12 +133,12 @@ partial class CounselorExporter
     string SoftTexture(FSoftObjectPath p){
         var name=p.AssetPathName.Text;
         // An empty path and "None" both mean no texture, and give null.
-        return string.IsNullOrEmpty(name)||name=="None"?null:Texture(ev.LoadPackageObject<UTexture>(name));
+        return string.IsNullOrEmpty(name)||name=="None"?null:Texture(provider.LoadPackageObject<UTexture>(name));
     }
     IEnumerable<(string, UObject)> Emotes()
-        => from i in ev.Files.Keys.Where(k => k.StartsWith("SummerCamp/Content/Blueprints/Emotes/") && k.EndsWith(".uasset")).Order().Select(f => f[..^".uasset".Length])
+        => from i in provider.Files.Keys.Where(k => k.StartsWith("SummerCamp/Content/Blueprints/Emotes/") && k.EndsWith(".uasset")).Order().Select(f => f[..^".uasset".Length])
            let name = i.Split('/')[^1]
-           let cdo = ev.LoadPackageObject(i + "." + i.Split('/')[^1] + "_C") is UBlueprintGeneratedClass bp ? bp.ClassDefaultObject.Load() : null
+           let cdo = provider.LoadPackageObject(i + "." + i.Split('/')[^1] + "_C") is UBlueprintGeneratedClass bp ? bp.ClassDefaultObject.Load() : null
            where cdo != null
            select (name, cdo);
 
@@ -152,10 +152,10 @@ partial class CounselorExporter
     public void ExportPerks()
     {
         var arr = new JObject();
-        foreach (var i in ev.Files.Keys.Where(k => k.StartsWith("SummerCamp/Content/Blueprints/Perks/") && k.EndsWith(".uasset")).Order())
+        foreach (var i in provider.Files.Keys.Where(k => k.StartsWith("SummerCamp/Content/Blueprints/Perks/") && k.EndsWith(".uasset")).Order())
         {
             var ph = i[..^".uasset".Length]; var n = ph.Split('/')[^1];
-            if (!(ev.LoadPackageObject(ph + "." + n + "_C") is UBlueprintGeneratedClass bp)) continue;
+            if (!(provider.LoadPackageObject(ph + "." + n + "_C") is UBlueprintGeneratedClass bp)) continue;
             if (bp.ClassDefaultObject.Load() is not { } cdo) continue;
             var cdoJObj = JObject.Parse(JsonConvert.SerializeObject(cdo));
             var properties = cdoJObj["Properties"] as JObject;
@@ -186,7 +186,7 @@ partial class CounselorExporter
                 ["RequiredCharacterClassToHit"] = SoftClassName(cdo, "RequiredCharacterClassToHit")
             };
         }
-        File.WriteAllText(Path.Combine(ew, "perks.json"), arr.ToString());
+        File.WriteAllText(Path.Combine(outDir, "perks.json"), arr.ToString());
         Console.WriteLine($"perks.json: {arr.Count} perks");
     }
 

@@ -45,7 +45,7 @@ internal partial class CounselorExporter {
         var defaults = new JArray();
         string basePath = "SummerCamp/Content/Characters/Counselors/Base/Base_Counselor";
         // A blueprint's generated class is the object named after the package with "_C" appended.
-        if (ev.LoadPackageObject(basePath + ".Base_Counselor_C") is UBlueprintGeneratedClass baseClass) {
+        if (provider.LoadPackageObject(basePath + ".Base_Counselor_C") is UBlueprintGeneratedClass baseClass) {
             UObject cdo = baseClass.ClassDefaultObject.Load();
             if (cdo != null)
                 foreach (FPackageIndex index in cdo.GetOrDefault("DefaultEmotes", Array.Empty<FPackageIndex>())) {
@@ -56,7 +56,7 @@ internal partial class CounselorExporter {
         }
 
         var result = new JObject { ["Emotes"] = emotes, ["Default"] = defaults };
-        File.WriteAllText(Path.Combine(ew, "emotes.json"), result.ToString());
+        File.WriteAllText(Path.Combine(outDir, "emotes.json"), result.ToString());
         Console.WriteLine($"emotes.json: {emotes.Count} emotes, {defaults.Count} default");
     }
 
@@ -70,7 +70,7 @@ internal partial class CounselorExporter {
     private IEnumerable<string> MenuPoses() {
         // This must use the same file filter and path-to-class rule as Outfits. Order makes the
         // output deterministic, and Distinct keeps the first occurrence of each pose.
-        return ev.Files.Keys
+        return provider.Files.Keys
             .Where(k => k.StartsWith("SummerCamp/Content/Blueprints/ClothingData/") && k.EndsWith("_Outfit.uasset"))
             .Order()
             .Select(f => f.Substring(0, f.Length - ".uasset".Length))
@@ -78,7 +78,7 @@ internal partial class CounselorExporter {
                 // The class name comes from the last path segment, so ".../Foo_Outfit" loads
                 // ".../Foo_Outfit.Foo_Outfit_C".
                 string[] parts = p.Split('/');
-                if (ev.LoadPackageObject(p + "." + parts[parts.Length - 1] + "_C") is not UBlueprintGeneratedClass outfitClass)
+                if (provider.LoadPackageObject(p + "." + parts[parts.Length - 1] + "_C") is not UBlueprintGeneratedClass outfitClass)
                     return null;
                 UObject cdo = outfitClass.ClassDefaultObject.Load();
                 return cdo == null ? null : MenuPose(cdo);
@@ -93,11 +93,11 @@ internal partial class CounselorExporter {
     /// </summary>
     private List<Outfit> Outfits(UStruct counselorClass, Action<UObject> queue) {
         var outfits = new List<(int, Outfit)>();
-        foreach (string file in ev.Files.Keys.Where(k => k.StartsWith("SummerCamp/Content/Blueprints/ClothingData/") && k.EndsWith("_Outfit.uasset")).Order()) {
+        foreach (string file in provider.Files.Keys.Where(k => k.StartsWith("SummerCamp/Content/Blueprints/ClothingData/") && k.EndsWith("_Outfit.uasset")).Order()) {
             string path = file.Substring(0, file.Length - ".uasset".Length);
             string[] parts = path.Split('/');
             string className = parts[parts.Length - 1];
-            if (ev.LoadPackageObject(string.Concat(path, ".", className, "_C")) is not UBlueprintGeneratedClass outfitClass)
+            if (provider.LoadPackageObject(string.Concat(path, ".", className, "_C")) is not UBlueprintGeneratedClass outfitClass)
                 continue;
             UObject cdo = outfitClass.ClassDefaultObject.Load();
             if (cdo == null)
@@ -112,7 +112,7 @@ internal partial class CounselorExporter {
             if (string.IsNullOrEmpty(meshPath) || meshPath == "None")
                 continue;
 
-            USkeletalMesh mesh = ev.LoadPackageObject<USkeletalMesh>(meshPath);
+            USkeletalMesh mesh = provider.LoadPackageObject<USkeletalMesh>(meshPath);
             queue(mesh);
             var outfit = new Outfit {
                 Class = className,
@@ -122,12 +122,12 @@ internal partial class CounselorExporter {
 
             string skinMask = cdo.GetOrDefault<FSoftObjectPath>("SkinAlphaMask").AssetPathName.Text;
             if (!string.IsNullOrEmpty(skinMask) && skinMask != "None")
-                outfit.SkinMask = Texture(ev.LoadPackageObject<UTexture>(skinMask));
+                outfit.SkinMask = Texture(provider.LoadPackageObject<UTexture>(skinMask));
 
             string sweaterPath = cdo.GetOrDefault<FSoftObjectPath>("SweaterOutfitMesh").AssetPathName.Text;
             USkeletalMesh sweater = null;
             if (!string.IsNullOrEmpty(sweaterPath) && sweaterPath != "None") {
-                sweater = ev.LoadPackageObject<USkeletalMesh>(sweaterPath);
+                sweater = provider.LoadPackageObject<USkeletalMesh>(sweaterPath);
                 queue(sweater);
                 outfit.Sweater = MeshFile(sweater);
             }
@@ -158,7 +158,7 @@ internal partial class CounselorExporter {
                     string materialPath = optionCdo?.GetOrDefault<FSoftObjectPath>("MaterialInstance").AssetPathName.Text;
                     if (string.IsNullOrEmpty(materialPath) || materialPath == "None")
                         continue;
-                    UMaterialInterface optionMaterial = ev.LoadPackageObject<UMaterialInterface>(materialPath);
+                    UMaterialInterface optionMaterial = provider.LoadPackageObject<UMaterialInterface>(materialPath);
                     queue(optionMaterial);
                     outfitSlot.Options.Add(optionMaterial.Name);
                     outfitSlot.OptionIcons.Add(optionCdo != null ? SoftTexture(optionCdo.GetOrDefault<FSoftObjectPath>("SwatchIcon")) : null);
@@ -172,7 +172,7 @@ internal partial class CounselorExporter {
 
             string iconPath = cdo.GetOrDefault<FSoftObjectPath>("OutfitIcon").AssetPathName.Text;
             if (!string.IsNullOrEmpty(iconPath) && iconPath != "None") {
-                UTexture icon = ev.LoadPackageObject<UTexture>(iconPath);
+                UTexture icon = provider.LoadPackageObject<UTexture>(iconPath);
                 queue(icon);
                 outfit.Icon = Texture(icon);
             }
@@ -197,7 +197,7 @@ internal partial class CounselorExporter {
         // member is kept. Null is returned when that member is absent.
         JToken props = JObject.Parse(JsonConvert.SerializeObject(cdo))["Properties"];
         if (props != null)
-            return fq(props) as JObject;
+            return FlattenRefs(props) as JObject;
         return null;
     }
 
@@ -210,7 +210,7 @@ internal partial class CounselorExporter {
             return null;
         JToken props = JObject.Parse(JsonConvert.SerializeObject(cdo))["Properties"];
         if (props != null)
-            return fr(props) as JObject;
+            return StripRefs(props) as JObject;
         return null;
     }
 
@@ -270,12 +270,12 @@ internal partial class CounselorExporter {
         if (name == null)
             name = meshName;
         // The mesh object is expected to carry the same name as its package.
-        if (ev.LoadPackageObject(mesh + "." + meshName) is not USkeletalMesh skeletalMesh || skeletalMesh.Skeleton.Load<USkeleton>() is not USkeleton skeleton) {
+        if (provider.LoadPackageObject(mesh + "." + meshName) is not USkeletalMesh skeletalMesh || skeletalMesh.Skeleton.Load<USkeleton>() is not USkeleton skeleton) {
             Console.WriteLine("prop " + mesh + ": no skeletal mesh");
             return;
         }
         string dir = Path.Combine(folder, name);
-        Directory.CreateDirectory(Path.Combine(ew, dir));
+        Directory.CreateDirectory(Path.Combine(outDir, dir));
         // Keys come out sorted in the index. A sequence name found in more than one asset is
         // overwritten by the later one.
         var anims = new SortedDictionary<string, AnimInfo>();
@@ -283,7 +283,7 @@ internal partial class CounselorExporter {
             foreach (UAnimSequence sequence in Sequences(path))
                 anims[sequence.Name] = WriteSequence(sequence, skeleton, dir, true);
         // The index is written next to the folder, as "<folder>/<name>.json", not inside it.
-        File.WriteAllText(Path.Combine(ew, folder, name + ".json"), JsonConvert.SerializeObject(anims, Formatting.Indented));
+        File.WriteAllText(Path.Combine(outDir, folder, name + ".json"), JsonConvert.SerializeObject(anims, Formatting.Indented));
         Console.WriteLine($"prop {name}: {anims.Count} animations");
     }
 }

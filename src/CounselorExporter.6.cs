@@ -30,7 +30,7 @@ internal partial class CounselorExporter
 	{
 		// Object path is the package path plus its last segment, e.g. "/Game/A/Run" becomes
 		// "/Game/A/Run.Run".
-		var montage = ev.LoadPackageObject($"{path}.{path.Split('/')[^1]}") as UAnimMontage;
+		var montage = provider.LoadPackageObject($"{path}.{path.Split('/')[^1]}") as UAnimMontage;
 		if (montage == null)
 			return new List<float> { 0f };
 		// Segments use the same filter and order as Sequences, so a montage's starts and sequences
@@ -46,7 +46,7 @@ internal partial class CounselorExporter
 	// take every real one, not just the first segment.
 	IEnumerable<UAnimSequence> Sequences(string path)
 	{
-		var obj = ev.LoadPackageObject($"{path}.{path.Split('/')[^1]}");
+		var obj = provider.LoadPackageObject($"{path}.{path.Split('/')[^1]}");
 		if (obj is UAnimSequence seq)
 		{
 			yield return seq;
@@ -81,7 +81,7 @@ internal partial class CounselorExporter
 		// retargeting mode is Animation).
 		// Unanimated tracks are dropped.
 		var rel = Path.Combine(dir, $"{seq.Name}.anim");
-		using var w = new BinaryWriter(File.Create(Path.Combine(ew, rel)));
+		using var w = new BinaryWriter(File.Create(Path.Combine(outDir, rel)));
 		// Header is the 4 magic bytes, then uint version 1, then float fps, then uint frame count.
 		// BinaryWriter writes little-endian.
 		w.Write("F13A"u8);
@@ -183,7 +183,7 @@ internal partial class CounselorExporter
 		// Drops the ".Object" part, so "/Game/T/Skin.Skin" maps to
 		// "SummerCamp/Content/T/Skin.png". Paths outside /Game/ keep their root.
 		var path = asset.Split('.')[0];
-		if (ev.TryLoadPackageObject<UTexture2D>($"{path}.{path.Split('/')[^1]}", out var texture))
+		if (provider.TryLoadPackageObject<UTexture2D>($"{path}.{path.Split('/')[^1]}", out var texture))
 			queue(texture);
 		// The path is returned even when the texture did not load and was not queued.
 		return (path.StartsWith("/Game/") ? "SummerCamp/Content/" + path.Substring("/Game/".Length) : path) + ".png";
@@ -195,7 +195,7 @@ internal partial class CounselorExporter
 		foreach (var entry in list as JArray ?? new JArray())
 		{
 			var path = entry["SwapMesh"]?["AssetPathName"]?.ToString();
-			if (!string.IsNullOrEmpty(path) && path != "None" && ev.TryLoadPackageObject<USkeletalMesh>(path, out var mesh))
+			if (!string.IsNullOrEmpty(path) && path != "None" && provider.TryLoadPackageObject<USkeletalMesh>(path, out var mesh))
 				result[entry["SwapName"]?.ToString() ?? ""] = QueueMesh(mesh, queue);
 		}
 		return result;
@@ -220,7 +220,7 @@ internal partial class CounselorExporter
 		var path = soft?["AssetPathName"]?.ToString();
 		if (string.IsNullOrEmpty(path) || path == "None")
 			return null;
-		if (!ev.TryLoadPackageObject<UStaticMesh>(path, out var mesh))
+		if (!provider.TryLoadPackageObject<UStaticMesh>(path, out var mesh))
 			return null;
 		queue(mesh);
 		return new StaticMeshExporter(mesh).SavePath + ".glb";
@@ -239,7 +239,7 @@ internal partial class CounselorExporter
 		var path = soft?["AssetPathName"]?.ToString();
 		if (string.IsNullOrEmpty(path) || path == "None")
 			return null;
-		if (!ev.TryLoadPackageObject<USkeletalMesh>(path, out var mesh))
+		if (!provider.TryLoadPackageObject<USkeletalMesh>(path, out var mesh))
 			return null;
 		queue(mesh);
 		return MeshFile(mesh);

@@ -1,5 +1,7 @@
 using CUE4Parse.FileProvider;
+using CUE4Parse.UE4.Assets;
 using CUE4Parse.UE4.Objects.UObject;
+using Newtonsoft.Json;
 
 static class NavMeshExporter
 {
@@ -28,6 +30,31 @@ static class NavMeshExporter
     /// kept.
     /// </summary>
     private const int VertsPerPoly = 6;
+
+    //writes every RecastNavMesh export of the given levels to navmesh.json, each named after its export
+    public static void Write(IFileProvider provider, IEnumerable<string> levels, Func<string, string> toFile, string outDir)
+    {
+        List<Mesh> meshes = [];
+        foreach (string level in levels)
+        {
+            try
+            {
+                var package = (Package)provider.LoadPackage(toFile(level));
+                //the .umap comes first and the .uexp after it, so SerialOffset indexes the joined bytes
+                byte[] data = provider.SavePackage(toFile(level)).OrderBy(f => f.Key.EndsWith(".uexp")).SelectMany(f => f.Value).ToArray();
+                int none = Array.FindIndex(package.NameMap, n => n.Text == "None");
+                foreach (var export in package.ExportMap.Where(e => e.ClassName == "RecastNavMesh"))
+                {
+                    Mesh m = Parse(data.AsSpan((int)export.SerialOffset, (int)export.SerialSize).ToArray(), none, export.ObjectName.Text);
+                    m.Agent = export.ObjectName.Text;
+                    meshes.Add(m);
+                }
+            }
+            catch (Exception e) { Console.WriteLine($"navmesh {level}: {e.Message}"); }
+        }
+        File.WriteAllText(Path.Combine(outDir, "navmesh.json"), JsonConvert.SerializeObject(meshes, Formatting.Indented));
+        Console.WriteLine($"navmesh.json: {meshes.Count} navigation meshes");
+    }
 
     //b holds a serialized RecastNavMesh export.
     private static Mesh Parse(byte[] b, int noneIndex, string name)

@@ -889,6 +889,86 @@ partial class Program
                 Console.WriteLine($"  {g.Count(),4} {g.Key}");
         }
 
+        string Arg(string name) => args.SkipWhile(a => a != name).Skip(1).FirstOrDefault();
+        game = Arg("--game");
+        outDir = Arg("--out");
+        if (game is null || outDir is null)
+        {
+            Console.Error.WriteLine("usage: Exporter --game <install folder> --out <output folder> [--tuning <file>]");
+            return 1;
+        }
+        if (CheckGameFolder(game) is { } problem)
+        {
+            Console.Error.WriteLine(problem);
+            return 1;
+        }
+        Collision.LoadProfiles(game);
+        foreach (string type in new[] { "InstancedStaticMeshComponent", "HierarchicalInstancedStaticMeshComponent", "FoliageInstancedStaticMeshComponent" })
+            ObjectTypeRegistry.RegisterClass(type, typeof(F13InstancedMeshComponent));
+        provider = new DefaultFileProvider(new DirectoryInfo(Path.Combine(game, "SummerCamp")), SearchOption.AllDirectories,
+            new VersionContainer(EGame.GAME_UE4_18, ETexturePlatform.DesktopMobile), StringComparer.OrdinalIgnoreCase);
+        provider.Initialize();
+        provider.Mount();
+        Directory.CreateDirectory(outDir);
+        queued = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        meshCollision = new SortedDictionary<string, Collision.MeshShapes>(StringComparer.OrdinalIgnoreCase);
+        faces = [];
+        session = new ExportSession(null);
+        faceSession = new ExportSession(null);
+        options = new ExportOptions();
+        classes = new ClassExporter(provider, QueueExport, o => o switch
+        {
+            UStaticMesh m => MeshFile(m),
+            USkeletalMesh m => new SkinnedAssetExporter(m).SavePath + ".glb",
+            _ => null,
+        });
+
+        foreach (string asset in Mvp.Assets)
+            QueuePackage(asset);
+        ExportLevel(Mvp.Map, [.. Mvp.Weathers, .. Mvp.Layouts]);
+        foreach (string level in new[] { Mvp.IntroLevel, Mvp.OutroLevel, Mvp.HunterLevel })
+            ExportLevel(level);
+        SequenceExporter.Write(provider, outDir, Mvp.Sequences);
+        ExportKillCameras();
+        ExportWater();
+        ExportSpecialMoves();
+        ExportWeather();
+        ExportClasses();
+        Weapons.Write(provider, outDir, Mvp.Jasons, QueueExport);
+        var characters = new CounselorExporter(provider, outDir, QueueExport);
+        foreach (string name in Mvp.Counselors)
+            try { characters.Export($"/Game/Characters/Counselors/{name}/{name}_Counselor", CounselorAnimations(), Mvp.KeepRoot); }
+            catch (Exception e) { Console.WriteLine($"counselor {name}: {e.Message}"); }
+        foreach (string jason in Mvp.Jasons)
+            try { characters.ExportKiller(jason, KillerAnimations(), Mvp.KeepRoot); }
+            catch (Exception e) { Console.WriteLine($"killer {jason}: {e.Message}"); }
+        characters.ExportPerks();
+        characters.ExportEmotes();
+        characters.ExportPropAnims(Mvp.TentMesh, Mvp.TentAnims);
+        characters.ExportPropAnims(Mvp.CarMesh, Mvp.CarAnims);
+        characters.ExportPropAnims(Mvp.TrapMesh, Mvp.TrapAnims);
+        foreach (var (mesh, anim) in Mvp.PlacedKillProps)
+            characters.ExportPropAnims(mesh, [anim]);
+        AnimExporter.Write(provider, outDir, Mvp.Montages);
+        var sounds = new SoundExporter(provider, outDir, PackagePath);
+        sounds.Export([.. ExportAnimSounds(), .. Mvp.Sounds, .. sounds.ClassSounds(), .. sounds.FootstepTables()]);
+        sounds.WriteSoundClasses();
+        sounds.WriteSoundMixes(Mvp.SoundMixes);
+        var widgets = new WidgetExporter(provider, outDir, QueueExport, PackagePath);
+        widgets.Fonts(game);
+        widgets.ClassTextures();
+        Tuning.Write(provider, game, Arg("--tuning"));
+
+        var written = (await session.RunAsync(outDir, options)).Concat(await faceSession.RunAsync(outDir, options)).ToList();
+        foreach (string face in faces)
+            FixMorphSeams(Path.Combine(outDir, face));
+        foreach (var result in written.Where(r => r.Success && r.DiskFilePath.EndsWith(".glb")))
+            FillEmptyAccessors(result.DiskFilePath);
+        await ExportMaterialTextures();
+        ExportMaterials();
+        WriteCollision();
+        DdsExporter.WriteAll(provider, outDir);
+        Enlighten.Write(game, outDir);
         return 0;
     }
 

@@ -8,7 +8,6 @@ using CUE4Parse.UE4.Objects.Engine;
 using CUE4Parse.UE4.Objects.Engine.Curves;
 using CUE4Parse.UE4.Objects.UObject;
 
-namespace DSR;
 
 internal partial class CounselorExporter
 {
@@ -18,7 +17,7 @@ internal partial class CounselorExporter
     {
         // The object path repeats the last path segment, e.g. "/Game/A/AM_Hit" becomes
         // "/Game/A/AM_Hit.AM_Hit".
-        var montage = ev.LoadPackageObject(path + "." + path.Split("/")[^1]);
+        var montage = provider.LoadPackageObject(path + "." + path.Split("/")[^1]);
         // Round-tripping through JSON lets nested curve data be read by property name.
         var json = Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(montage));
         SortedDictionary<string, List<CurveKey>> curves = new();
@@ -47,7 +46,7 @@ internal partial class CounselorExporter
 
     List<Window>? Sections(string path)
     {
-        if (ev.LoadPackageObject(path + "." + path.Split("/")[^1]) is not UAnimMontage montage) return null;
+        if (provider.LoadPackageObject(path + "." + path.Split("/")[^1]) is not UAnimMontage montage) return null;
 
         List<Window> sections = [
             .. montage.GetOrDefault("CompositeSections", Array.Empty<FStructFallback>(), StringComparison.Ordinal).Select(s => new Window
@@ -72,7 +71,7 @@ internal partial class CounselorExporter
     List<Window>? Windows(string path)
     {
         List<Window>? notifies = [
-            .. ev.LoadPackageObject(path + "." + path.Split("/")[^1]).GetOrDefault("Notifies", Array.Empty<FStructFallback>(), StringComparison.Ordinal).Select(n => {
+            .. provider.LoadPackageObject(path + "." + path.Split("/")[^1]).GetOrDefault("Notifies", Array.Empty<FStructFallback>(), StringComparison.Ordinal).Select(n => {
                 string name;
                 // SloMo
                 if (n.GetOrDefault<FPackageIndex?>("NotifyStateClass", null, StringComparison.Ordinal)?.Load() is UObject sloMo &&
