@@ -969,6 +969,7 @@ partial class Program
         WriteCollision();
         DdsExporter.WriteAll(provider, outDir);
         Enlighten.Write(game, outDir);
+        NavMeshExporter.Write(provider, [Mvp.Map, .. Mvp.Weathers, .. Mvp.Layouts], PackagePath, outDir);
         return 0;
     }
 

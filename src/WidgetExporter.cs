@@ -74,6 +74,32 @@ internal class WidgetExporter(IFileProvider provider, string outDir, Action<UObj
     }
 
     /// <summary>
+    /// Writes each widget blueprint's tree, from its WidgetTree's RootWidget, to ui/<name>.json, then
+    /// the nested widget blueprints the tree holds, each path once. Returns how many were written.
+    /// </summary>
+    public int Trees(IEnumerable<string> paths)
+    {
+        int n = 0;
+        foreach (string path in paths)
+        {
+            if (!done.Add(path)) continue;
+            var nested = new List<string>();
+            try
+            {
+                string name = path.Split('/')[^1];
+                UObject cls = provider.LoadPackage(toFile(path)).GetExports().First(e => e.Name == name + "_C");
+                UObject root = cls.GetOrDefault<FPackageIndex>("WidgetTree").Load().GetOrDefault<FPackageIndex>("RootWidget").Load();
+                Directory.CreateDirectory(Dir);
+                File.WriteAllText(Path.Combine(Dir, name + ".json"), Node(root, null, nested).ToString(Formatting.Indented));
+                n++;
+            }
+            catch (Exception e) { Console.WriteLine($"widget {path}: {e.Message}"); }
+            n += Trees(nested);
+        }
+        return n;
+    }
+
+    /// <summary>
     /// Builds the widget tree recursively. Paths of nested widget blueprints are appended to nested
     /// for the caller.
     /// </summary>

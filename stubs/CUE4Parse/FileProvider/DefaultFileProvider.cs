@@ -30,14 +30,12 @@ public class DefaultFileProvider : IFileProvider
     Dictionary<string, GameFile> _files;
     readonly Dictionary<string, Package> _packages;
 
-    public VersionContainer Versions { get; }
     public IReadOnlyDictionary<string, GameFile> Files => _files;
 
     public DefaultFileProvider(DirectoryInfo directory, SearchOption searchOption, VersionContainer versions, StringComparer pathComparer)
     {
         _directory = directory;
         _searchOption = searchOption;
-        Versions = versions;
         _comparer = pathComparer;
         _files = new(pathComparer);
         _packages = new(pathComparer);
@@ -76,7 +74,7 @@ public class DefaultFileProvider : IFileProvider
         string key = StripExtension(FixPath(path));
         if (_packages.TryGetValue(key, out var cached)) return cached;
         if (PackageFile(key) is not { } file) return null;
-        string name = _files[file].Path[..^Path.GetExtension(file).Length];
+        string name = file[..^Path.GetExtension(file).Length];
         byte[] data = _files[file].Read();
         if (data.Length >= 4 && BitConverter.ToUInt32(data) == Package.Magic && _files.TryGetValue(key + ".uexp", out var uexp))
             data = [.. data, .. uexp.Read()];

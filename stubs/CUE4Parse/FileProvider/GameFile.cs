@@ -3,12 +3,10 @@ namespace CUE4Parse.FileProvider.Objects;
 
 public class GameFile
 {
-    public string Path { get; }
+    internal readonly string Path;
     internal readonly string FullPath;
 
     internal GameFile(string path, string fullPath) { Path = path; FullPath = fullPath; }
 
     public byte[] Read() => File.ReadAllBytes(FullPath);
-
-    public override string ToString() => Path;
 }

@@ -18,7 +18,7 @@ public class Package : IPackage
 {
     internal const uint Magic = 0x9E2A83C1;
 
-    /// <summary>The package path in file form: SummerCamp/Content/X/Y.</summary>
+    /// <summary>The package path in file form: &lt;game folder&gt;/Content/X/Y.</summary>
     public string Name { get; }
     public FName[] NameMap { get; private set; } = [];
     public FObjectExport[] ExportMap { get; private set; } = [];
@@ -67,7 +67,8 @@ public class Package : IPackage
         if (legacyVersion != -4) Ar.Read<int>();                      // UE3 version
         int version = Ar.Read<int>();
         Ar.Read<int>();                                                 // licensee version
-        Ar.Position += Ar.Read<int>() * (legacyVersion == -2 ? 8 : 20); // custom versions
+        int customVersions = Ar.Read<int>();
+        Ar.Position += customVersions * (legacyVersion == -2 ? 8 : 20); // custom versions
         Ar.Read<int>();                                                 // total header size
         Ar.ReadFString();                                               // folder name
         uint flags = Ar.Read<uint>();

@@ -7,8 +7,5 @@ public enum EGame { GAME_UE4_18 }
 
 public class VersionContainer
 {
-    public EGame Game { get; }
-    public ETexturePlatform Platform { get; }
-
-    public VersionContainer(EGame game, ETexturePlatform platform) { Game = game; Platform = platform; }
+    public VersionContainer(EGame game, ETexturePlatform platform) { }
 }

@@ -28,8 +28,6 @@ public class UBlueprintGeneratedClass : UClass
 
 public class FExpressionInput
 {
-    public FPackageIndex Expression;
-    public int OutputIndex;
     public FName InputName;
     public FName ExpressionName;
 }

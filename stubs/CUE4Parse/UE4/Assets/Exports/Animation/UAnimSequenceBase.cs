@@ -22,7 +22,6 @@ public class UAnimMontage : UAnimSequenceBase
 
 public class FSlotAnimationTrack
 {
-    public FName SlotName;
     public FAnimTrack AnimTrack = new();
 }
 

@@ -14,5 +14,4 @@ public class USkeletalMesh : USkinnedAsset
 public class FSkeletalMaterial
 {
     public FPackageIndex MaterialInterface;
-    public FName MaterialSlotName;
 }

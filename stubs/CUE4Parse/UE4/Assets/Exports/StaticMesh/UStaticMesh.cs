@@ -27,6 +27,4 @@ public class UStaticMesh : UObject
 public class FStaticMaterial
 {
     public FPackageIndex MaterialInterface;
-    public FName MaterialSlotName;
-    public FName ImportedMaterialSlotName;
 }

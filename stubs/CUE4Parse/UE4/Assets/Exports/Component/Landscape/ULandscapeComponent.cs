@@ -12,6 +12,4 @@ public class ULandscapeComponent : USceneComponent
 public class FWeightmapLayerAllocationInfo
 {
     public FPackageIndex LayerInfo = new();
-    public byte WeightmapTextureIndex;
-    public byte WeightmapTextureChannel;
 }
