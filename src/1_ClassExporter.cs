@@ -549,7 +549,7 @@ class ClassExporter
                 && m.Groups[2].Value is var rest
             ? (Regex.Match(rest, @"^[^:]+:PersistentLevel\.([^.:]+)$") is { Success: true } lvl
                 ? cls + "'" + lvl.Groups[1].Value + "'"   // level-local object ref → plain in-level name
-                : rest.Contains("Default__") || rest.Contains(':') || rest.Contains('.') ? null
+                : rest.Contains("Default__") || rest.Contains(':') || rest.Contains('.') ? (JToken?)null
                 : cls.EndsWith("Class") ? rest : cls + "'" + rest + "'")
             : null,
         JObject d => Sanitize(d) is { Count: > 0 } x ? x : null,

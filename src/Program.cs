@@ -956,8 +956,19 @@ partial class Program
         sounds.WriteSoundMixes(Mvp.SoundMixes);
         var widgets = new WidgetExporter(provider, outDir, QueueExport, PackagePath);
         widgets.Fonts(game);
+        Console.WriteLine($"widget trees: {widgets.Trees(Mvp.Widgets)}");
         widgets.ClassTextures();
         Tuning.Write(provider, game, Arg("--tuning"));
+
+        // The particle systems the written JSON names: ParticleSystem'Name' references and the body
+        // parts' BloodEffect names.
+        var particleNames = new[] { Path.Combine(outDir, "classes.json") }
+            .Concat(new[] { "levels", "counselors", "killers" }.Select(d => Path.Combine(outDir, d)).Where(Directory.Exists)
+                .SelectMany(d => Directory.GetFiles(d, "*.json")))
+            .Where(File.Exists)
+            .SelectMany(f => System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(f), @"ParticleSystem'([^']+)'|""BloodEffect"":\s*""([^""]+)"""))
+            .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value);
+        Console.WriteLine($"particles: {ParticleExporter.Write(provider, outDir, particleNames, QueueExport)} systems");
 
         var written = (await session.RunAsync(outDir, options)).Concat(await faceSession.RunAsync(outDir, options)).ToList();
         foreach (string face in faces)

@@ -12,7 +12,7 @@ static partial class Game
         var itemScs = Scs(item);
         var (itemRoot, _) = ScsNode(itemScs, null, "DefaultSceneRoot", "SceneComponent");
         itemScs.Set("DefaultSceneRootNode", itemRoot);
-        var (itemMeshNode, itemMesh) = ScsNode(itemScs, itemRoot, "Mesh", "StaticMeshComponent");
+        var (_, itemMesh) = ScsNode(itemScs, itemRoot, "Mesh", "StaticMeshComponent");
         itemMesh.Set("StaticMesh", Cube("/Game/Props/Pickups/S_Pickup_Base_01", 6, Mat("/Game/Props/Pickups/M_Pickup_Base_01",
             Tex("/Game/Props/Pickups/T_Pickup_Base_01_D", 120, 110, 90)))).Set("RelativeLocation", V(0, 0, 5));
         var (_, itemSphere) = ScsNode(itemScs, itemRoot, "InteractSphere", "SphereComponent");

@@ -149,7 +149,8 @@ static partial class Game
                 .Root.Set("Intensity", 0.5f - 0.2f * w).Set("Cubemap", w == 0 ? cube : rainCube);
             if (w == 1)
             {
-                Actor(l, "Emitter", "Rain_Emitter", "ParticleSystemComponent", "ParticleSystemComponent0", V(0, 0, 1500)).Root.Set("bAutoActivate", true);
+                Actor(l, "Emitter", "Rain_Emitter", "ParticleSystemComponent", "ParticleSystemComponent0", V(0, 0, 1500)).Root.Set("bAutoActivate", true)
+                    .Set("Template", Particle("/Game/Effects/Particles/Weather/P_Rain_01", true));
                 PostProcess(l, "PostProcessVolume_Rain", rainCube, null);
             }
             l.Level.Key("Actors", l.Actors);

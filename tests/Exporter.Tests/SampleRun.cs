@@ -10,12 +10,13 @@ public sealed class SampleRun : IDisposable
     readonly string root = Directory.CreateTempSubdirectory("exporter-").FullName;
     public string Game => Path.Combine(root, "game");
     public string Out => Path.Combine(root, "out");
+    public string TuningFile => Path.Combine(root, "tuning.json");
     public readonly int Exit;
 
     public SampleRun()
     {
         Assembly.Load("SampleGame").EntryPoint!.Invoke(null, [new[] { Game }]);
-        Exit = Main("--game", Game, "--out", Out);
+        Exit = Main("--game", Game, "--out", Out, "--tuning", TuningFile);
     }
 
     /// <summary>The program's Main with these arguments.</summary>

@@ -31,16 +31,14 @@ public sealed class TinyGame : IDisposable
 
     static JToken Expand(JToken t)
     {
-        foreach (var v in t.DescendantsAndSelf().OfType<JValue>().Where(v => v.Value is string s && s.StartsWith('@')).ToList())
+        foreach (var v in ((JContainer)t).DescendantsAndSelf().OfType<JValue>().Where(v => v.Value is string s && s.StartsWith('@')).ToList())
         {
             var m = Regex.Match((string)v.Value!, @"^@([^ .]+)(?:\.(\d+))?(?: (.+))?$");
-            var r = new JObject
+            v.Replace(new JObject
             {
                 ["ObjectName"] = $"Object'{(m.Groups[3].Success ? m.Groups[3].Value : m.Groups[1].Value.Split('/')[^1])}'",
                 ["ObjectPath"] = $"/Game/{m.Groups[1].Value}.{(m.Groups[2].Success ? m.Groups[2].Value : "0")}",
-            };
-            if (v == t) return r;
-            v.Replace(r);
+            });
         }
         return t;
     }
