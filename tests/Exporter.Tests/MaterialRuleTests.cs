@@ -1,5 +1,4 @@
 using System.Text.Json;
-using CUE4Parse.UE4.Assets.Exports;
 using CUE4Parse.UE4.Assets.Exports.StaticMesh;
 using CUE4Parse.UE4.Objects.UObject;
 using Newtonsoft.Json.Linq;
@@ -75,13 +74,12 @@ public class MaterialRuleTests
                 """));
         var info = new MaterialInfo();
         TinyGame.Call("CollectParameters", g.Provider.LoadPackageObject("/Game/Mat/MI_Child.MI_Child"), info);
-        const string t = "SummerCamp/Content/Tex/";
-        var want = JToken.Parse($$"""
+        var want = JToken.Parse("""
             {"File":"","Blend":"","TwoSided":false,"Master":"M_Master","Scalars":{"Metal":1,"Rough":0.9},"Vectors":{"Tint":[1,0,0,1]},
              "Switches":{"UseDetail":true,"UseMoss":true},
-             "Textures":{"BaseTex":"{{t}}T_Child","Diffuse":"{{t}}T_Wood_Diffuse","Normal":"{{t}}T_Wood_D","RMA":"{{t}}T_Wood_RMA","SpriteTexture":"{{t}}T_Sprite"},
-             "Landscape":{"MappingScale":0.25,"Layers":[{"Name":"Grass","Diffuse":"{{t}}T_Grass"},{"Name":"Rock"}]}}
-            """);
+             "Textures":{"BaseTex":"~T_Child","Diffuse":"~T_Wood_Diffuse","Normal":"~T_Wood_D","RMA":"~T_Wood_RMA","SpriteTexture":"~T_Sprite"},
+             "Landscape":{"MappingScale":0.25,"Layers":[{"Name":"Grass","Diffuse":"~T_Grass"},{"Name":"Rock"}]}}
+            """.Replace("~", "SummerCamp/Content/Tex/"));
         var got = JToken.Parse(JsonSerializer.Serialize(info, new JsonSerializerOptions { IncludeFields = true }));
         Assert.True(JToken.DeepEquals(want, got), got.ToString());
     }
