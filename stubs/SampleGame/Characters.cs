@@ -22,14 +22,7 @@ static partial class Game
     }
 
     /// <summary>A blueprint class and its default object, reusing both when another part made them first.</summary>
-    static (Exp Class, Exp Cdo) Bp(string path, string type = "BlueprintGeneratedClass", Exp super = null)
-    {
-        var p = P(path);
-        var cls = p.Exports.FirstOrDefault(e => e.Name == p.Name + "_C");
-        if (cls == null) return p.Blueprint(type, super);
-        if (super != null) cls.Key("SuperStruct", super.Ref);
-        return (cls, p.Exports.First(e => e.Name == "Default__" + p.Name + "_C"));
-    }
+    static (Exp Class, Exp Cdo) Bp(string path, string type = "BlueprintGeneratedClass", Exp super = null) => P(path).Blueprint(type, super);
 
     /// <summary>A small number from a name, so generated values differ between assets.</summary>
     static int Seed(string s) => s.Sum(c => c) % 97;

@@ -27,9 +27,15 @@ sealed class Pkg
     /// <summary>The export named like the package (created as the given type when missing).</summary>
     public Exp Main(string type) => Exports.FirstOrDefault(e => e.Name == Name && e.Outer is null) ?? Add(type, Name);
 
-    /// <summary>A blueprint class with its default object: Name_C and Default__Name_C.</summary>
+    /// <summary>A blueprint class with its default object: Name_C and Default__Name_C, reused when the
+    /// package already holds them (a given super replaces the class's).</summary>
     public (Exp Class, Exp Cdo) Blueprint(string type = "BlueprintGeneratedClass", Exp super = null)
     {
+        if (Exports.FirstOrDefault(e => e.Name == Name + "_C") is { } old)
+        {
+            if (super != null) old.Key("SuperStruct", super.Ref);
+            return (old, Exports.First(e => e.Name == "Default__" + Name + "_C"));
+        }
         var cls = Add(type, Name + "_C");
         var cdo = Add(Name + "_C", "Default__" + Name + "_C");
         cdo.Json["Class"] = cls.Ref;

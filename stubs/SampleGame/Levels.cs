@@ -346,16 +346,9 @@ static partial class Game
     static Exp ItemClass(string path)
     {
         var pkg = P(path);
-        var (cls, cdo) = BlueprintOf(pkg);
+        var (cls, cdo) = pkg.Blueprint();
         cdo.Set("bReplicates", true);
         return cls;
-    }
-
-    /// <summary>The package's blueprint class and default object, created when missing.</summary>
-    static (Exp Class, Exp Cdo) BlueprintOf(Pkg pkg)
-    {
-        var cls = pkg.Exports.FirstOrDefault(e => e.Name == pkg.Name + "_C");
-        return cls is null ? pkg.Blueprint() : (cls, pkg.Exports.First(e => e.Name == "Default__" + pkg.Name + "_C"));
     }
 
     /// <summary>Per-instance data as F13's instanced component writes it: element size, count, then each
@@ -461,18 +454,18 @@ static partial class Game
     /// <summary>Special move blueprints: their defaults set the interpolation toward the interaction.</summary>
     static void SpecialMoves()
     {
-        var (_, hide) = BlueprintOf(P("/Game/Blueprints/SpecialMoves/SM_Hide_Closet"));
+        var (_, hide) = P("/Game/Blueprints/SpecialMoves/SM_Hide_Closet").Blueprint();
         hide.Set("bInterpToInteraction", true).Set("InterpolationTime", 0.4f).Set("bMoveToward", false).Set("MoveThreshold", 30f).Set("bSweepTestOnLerp", false);
-        var (_, vault) = BlueprintOf(P("/Game/Blueprints/SpecialMoves/SM_Vault_Window"));
+        var (_, vault) = P("/Game/Blueprints/SpecialMoves/SM_Vault_Window").Blueprint();
         vault.Set("InterpolationTime", 0.25f).Set("MoveThreshold", 5f);
         // One that leaves every setting at its default.
-        BlueprintOf(P("/Game/Blueprints/SpecialMoves/Doors/SM_Door_Open"));
+        P("/Game/Blueprints/SpecialMoves/Doors/SM_Door_Open").Blueprint();
     }
 
     /// <summary>The weather blueprint's defaults: lightning timing and the curves of each strike.</summary>
     static void Weather()
     {
-        var (_, zeus) = BlueprintOf(P("/Game/Blueprints/SCZeus_BP"));
+        var (_, zeus) = P("/Game/Blueprints/SCZeus_BP").Blueprint();
         string[] modes = ["RCIM_Linear", "RCIM_Constant", "RCIM_Cubic"];
         var curves = Enumerable.Range(0, 3).Select(i => P($"/Game/Blueprints/Weather/Curve_Lightning_{i + 1}").Main("CurveFloat")
             .Set("FloatCurve", S(("Keys", Enumerable.Range(0, 3).Select(k => S(

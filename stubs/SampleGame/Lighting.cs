@@ -301,7 +301,7 @@ static partial class Game
     static void AnimBp(string path, string who, (string Gender, string Gait)[] footsteps)
     {
         var p = P(path);
-        var cls = p.Exports.FirstOrDefault(e => e.Name == p.Name + "_C") ?? p.Blueprint("AnimBlueprintGeneratedClass").Class;
+        var cls = p.Blueprint("AnimBlueprintGeneratedClass").Class;
         p.Real = true;
         // Each sound the functions name is a wave of its own (Sounds.cs's Wave).
         string Sound(string name) => Wave($"/Game/Sounds/Footsteps/{who}/{name}.{name}").ObjectPath;

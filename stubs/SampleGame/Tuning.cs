@@ -12,7 +12,7 @@ static partial class Game
         Exp Cdo(string path, string type = "BlueprintGeneratedClass")
         {
             var p = P(path);
-            return p.Exports.FirstOrDefault(e => e.Name == "Default__" + p.Name + "_C") ?? p.Blueprint(type).Cdo;
+            return p.Blueprint(type).Cdo;
         }
         // a fixed-size array property: Name, Name[1], Name[2]...
         void Fixed(Exp e, string name, params float[] values)
