@@ -13,7 +13,7 @@ public partial class JobTests
         Assert.Equal(Content + "Effects/Particles/Weather/P_Rain_01", (string)rain["Package"]);
         Assert.Equal(2, D(Named<JObject>(rain["Exports"], "Name", "ParticleModuleRequired_1")["Props"]["EmitterDuration"]));
         Assert.Equal(10, D(Named<JObject>(rain["Exports"], "Name", "DistributionFloatConstant_1")["Props"]["Constant"]));
-        // The material's SubUV texture parameter and the chunk mesh are exported.
+        // Its material (with the SubUV texture it sets) and the chunk mesh are exported.
         Assert.True(File.Exists(run.File(Content + "Effects/Particles/Weather/T_Rain_01_SubUV.png")));
         Assert.True(File.Exists(run.File(Content + "Effects/Particles/Weather/S_Rain_01_Chunk.glb")));
         // A class's (the impact's DefaultFX) and a body part's blood effect.

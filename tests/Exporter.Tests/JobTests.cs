@@ -303,6 +303,9 @@ public partial class JobTests(SampleRun run)
             if (flag == 3) Assert.All(Enumerable.Range(0, 9).Select(_ => r.ReadSingle()), t => Assert.Equal(0f, t));
         }
         Assert.Equal(r.BaseStream.Length, r.BaseStream.Position);
+        // Every prop's animations: tent, car, trap and each placed-kill prop's one.
+        foreach (var (mesh, anim) in Mvp.PlacedKillProps.Append((Mvp.TentMesh, Mvp.TentAnims[0])).Append((Mvp.CarMesh, Mvp.CarAnims[0])))
+            Assert.True(File.Exists(run.File($"props/{mesh.Split('/')[^1]}/{anim.Split('/')[^1]}.anim")));
     }
 
     // 18: weapons.
