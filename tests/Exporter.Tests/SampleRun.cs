@@ -21,7 +21,7 @@ public sealed class SampleRun : IDisposable
 
     /// <summary>The program's Main with these arguments.</summary>
     public static int Main(params string[] args) =>
-        ((Task<int>)typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [args])!).GetAwaiter().GetResult();
+        ((Task<int>)TinyGame.Call("Main", [args])!).GetAwaiter().GetResult();
 
     public string File(string rel) => Path.Combine(Out, rel);
     public JToken Json(string rel) => JToken.Parse(System.IO.File.ReadAllText(File(rel)));
