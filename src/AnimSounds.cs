@@ -405,7 +405,7 @@ static class AnimSounds
                     _ => null,
                 };
                 if (value != null)
-                    notifies.Add((notify.GetOrDefault<float>("LinkValue"), value));
+                    notifies.Add((ns.GetOrDefault<float>("LinkValue"), value));
             }
             if (notifies.Count == 0)
                 continue;

@@ -106,15 +106,15 @@ partial class CounselorExporter
             // first, base-class nodes with the same name are ignored.
             if (icon?.ExportType == "ILLDynamicCameraComponent" && result[name] is null)
             {
-                // Settings are read from the template when there is one, otherwise from the node
-                // itself.
+                // Settings, spring arm and camera are read from the template when there is one,
+                // otherwise from the node itself.
                 var meta = MergedProps(kv => kv, cdo ?? node, null);
                 result[name] = new JObject
                 {
                     ["Settings"] = meta["MovementBasedSettings"] ?? new JArray(),
                     ["Use2DVelocity"] = meta["bUse2DVelocity"] ?? true,
-                    ["SpringArm"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("SpringArm")?.Load(), node, null),
-                    ["Camera"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("Camera")?.Load(), node, null)
+                    ["SpringArm"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("SpringArm")?.Load(), cdo ?? node, null),
+                    ["Camera"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("Camera")?.Load(), cdo ?? node, null)
                 };
             }
             foreach (var child in node.GetOrDefault<FPackageIndex[]>("ChildNodes", []))

@@ -57,13 +57,13 @@ static partial class Game
                 S(("Name", S(("DisplayName", "Fear"))), ("FloatCurve", Keys(0, 0, 1, 1, 2, 0.5f))),
                 S(("Name", S(("DisplayName", "Eyes_Closed"))), ("FloatCurve", Keys(0, 0, 2.5f, 1))),
             })));
-            Gore(m, 1.0f, "SCApplyBloodMaskAnimNotify").Set("Limb", "Head").Set("BloodMask", Tex("/Game/Characters/Counselors/Gore/Textures/T_Blood_Head"))
+            Notify(m, 1.0f, "SCApplyBloodMaskAnimNotify").Set("Limb", "Head").Set("BloodMask", Tex("/Game/Characters/Counselors/Gore/Textures/T_Blood_Head"))
                 .Set("TextureParameter", "HeadBloodMask").Set("MaterialElementIndices", new[] { 0, 2 });
             if (i < 11)
-                Gore(m, 2.5f, "SCDetachLimbAnimNotify").Set("LimbToDetach", "LeftArm").Set("Impulse", V(0, 150, 300 + 10 * i))
+                Notify(m, 2.5f, "SCDetachLimbAnimNotify").Set("LimbToDetach", "LeftArm").Set("Impulse", V(0, 150, 300 + 10 * i))
                     .Set("BloodMaskOverride", Soft(Tex("/Game/Characters/Counselors/Gore/Textures/T_Blood_LeftArm").ObjectPath)).Set("bShowLimbAfterDetach", i % 2 == 0);
             else
-                Gore(m, 2.2f, "SCLimbMeshSwapAnimNotify").Set("LimbToSwap", "Head").Set("LimbSwapName", "Crushed").Set("MeshToSwap", Soft(headSwap.ObjectPath));
+                Notify(m, 2.2f, "SCLimbMeshSwapAnimNotify").Set("LimbToSwap", "Head").Set("LimbSwapName", "Crushed").Set("MeshToSwap", Soft(headSwap.ObjectPath));
         }
 
         // Sounds and gore on sequences played on their own.
@@ -76,7 +76,7 @@ static partial class Game
         }
         PlaySound(Anim(JasonAnim + "/Locomotion/normal_stand_walk_forward"), 0.5f, "/Game/Sounds/Foley/Jason_Footstep_Cue");
         var death = Anim(CounselorBase + "/Female/Animation/Death-Hit-Stun/Deaths/f_normal_stand_death_01");
-        Gore(death, 0.6f, "SCApplyBloodMaskAnimNotify").Set("Limb", "Torso").Set("BloodMask", Tex("/Game/Characters/Counselors/Gore/Textures/T_Blood_Torso"))
+        Notify(death, 0.6f, "SCApplyBloodMaskAnimNotify").Set("Limb", "Torso").Set("BloodMask", Tex("/Game/Characters/Counselors/Gore/Textures/T_Blood_Torso"))
             .Set("TextureParameter", "TorsoBloodMask").Set("MaterialElementIndices", new[] { 1 });
 
         // The shared montages: sounds in the looped second segment of the wall smash, swings, dodges.
@@ -111,9 +111,6 @@ static partial class Game
                 .Set("IntensityHooks", new[] { S(("ParameterName", "Intensity"), ("UseBlendIn", true), ("UseBlendOut", false)), S(("ParameterName", "Distortion"), ("UseBlendIn", false), ("UseBlendOut", true)) })
                 .Set("BlendInTime", 0.1f).Set("BlendOutTime", start).Set("MinIntensity", 0.2f).Set("MaxIntensity", 0.9f).Set("PlayForAllClients", path.Contains("police"));
     }
-
-    /// <summary>A gore notify: the exporter reads its time from the notify object, so it carries LinkValue too.</summary>
-    static Exp Gore(Exp anim, float time, string type) => Notify(anim, time, type).Set("LinkValue", time);
 
     static Exp headSwap, faceAnimClass;
 

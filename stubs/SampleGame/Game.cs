@@ -1,5 +1,5 @@
 // The stand-in for the game install (stubs/SampleGame): builds the packages of a small game folder
-// as JSON dumps (P.json beside an empty or binary P.uasset/P.umap), laid out as shared/STANDIN.md says.
+// as JSON dumps (P.json beside an empty or binary P.uasset/P.umap), laid out as the README says.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -12,7 +12,8 @@ public sealed class AnimSoundsRuleTests : IDisposable
                {"LinkValue":0.5,"Notify":"@Characters/Killers/AM_M_Chop.1 Step"},{"LinkValue":1.0,"Notify":"@Characters/Killers/AM_M_Chop.2 Scream"},
                {"LinkValue":2.0,"Notify":"@Characters/Killers/AM_M_Chop.1 Step"},{"LinkValue":3.0,"Notify":"@Characters/Killers/AM_M_Chop.3 Music"},
                {"LinkValue":4.0,"Notify":"@Characters/Killers/AM_M_Chop.1 Step"},
-               {"LinkValue":0.5,"Duration":1.5,"NotifyStateClass":"@Characters/Killers/AM_M_Chop.4 Prop"}],
+               {"LinkValue":0.5,"Duration":1.5,"NotifyStateClass":"@Characters/Killers/AM_M_Chop.4 Prop"},
+               {"LinkValue":1.6,"Notify":"@Characters/Killers/AM_M_Chop.5 Detach"}],
               "SlotAnimTracks":[{"SlotName":"DefaultSlot","AnimTrack":{"AnimSegments":[
                {"AnimReference":"@Anims/M_Chop_01","StartPos":0,"AnimStartTime":0.25,"AnimEndTime":1.25,"AnimPlayRate":0},
                {"AnimReference":"@Anims/A_Swing","StartPos":1,"AnimStartTime":0,"AnimEndTime":1,"AnimPlayRate":-2,"LoopingCount":4},
@@ -20,7 +21,8 @@ public sealed class AnimSoundsRuleTests : IDisposable
              {"Type":"AnimNotify_PlaySound","Name":"Step","Properties":{"Sound":"@Sounds/SC_Step"}},
              {"Type":"SCAnimNotify_PlayCounselorVO","Name":"Scream","Properties":{"VoiceOverEvent":"VO_Scream"}},
              {"Type":"SCAnimNotify_PlayCinematicMusic","Name":"Music","Properties":{"MusicTrackToPlay":"@Sounds/MUS_End"}},
-             {"Type":"SCPropSpawnerNotifyState","Name":"Prop","Properties":{"SocketName":"hand_r"}}]
+             {"Type":"SCPropSpawnerNotifyState","Name":"Prop","Properties":{"SocketName":"hand_r"}},
+             {"Type":"SCDetachLimbAnimNotify","Name":"Detach","Properties":{"LimbToDetach":"LeftArm"}}]
             """),
         ("SummerCamp/Content/Anims/F_Chop.json", """
             [{"Type":"AnimSequence","Name":"F_Chop","Properties":{"Notifies":[{"LinkValue":0.125,"Notify":"@Anims/F_Chop.1 Door"}]}},
@@ -50,6 +52,14 @@ public sealed class AnimSoundsRuleTests : IDisposable
         // F_Chop gets M_Chop_01's cues: gender prefix and trailing number dropped; only asset cues are reported
         Assert.Equal(["SummerCamp/Content/Sounds/MUS_End.MUS_End", "SummerCamp/Content/Sounds/SC_Door.SC_Door", "SummerCamp/Content/Sounds/SC_Step.SC_Step"],
             cues.Distinct().Order());
+    }
+
+    [Fact]
+    public void GoreTimesComeFromTheNotifyEventIntoItsSegment()
+    {
+        // The detach's time is only on its event: 1.6 falls in A_Swing, from 0 at rate 2.
+        var json = AnimSounds.Gore(g.Provider, [Montage], _ => { }, _ => "mask");
+        Assert.Equal(("LeftArm", 1.2), ((string)json["A_Swing"][0]["Limb"], Math.Round((double)json["A_Swing"][0]["Time"], 5)));
     }
 
     [Fact]
