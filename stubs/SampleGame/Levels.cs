@@ -22,6 +22,12 @@ static partial class Game
         var rock = LevelMesh("/Game/Environment/Props/SM_Rock_01", "/Game/Environment/Materials/M_Rock", 120, 90, 70);
         var log = LevelMesh("/Game/Environment/Props/SM_Log_01", "/Game/Environment/Materials/M_Wood", 160, 30, 30);
         var lantern = LevelMesh("/Game/Environment/Props/SM_Lantern_01", "/Game/Environment/Materials/M_Metal", 20, 20, 40);
+        // The lantern's glass: a second slot with a default texture, each slot over its own section of the box.
+        var glass = P("/Game/Environment/Materials/M_Glass").Main("Material").Set("BlendMode", "EBlendMode::BLEND_Translucent");
+        glass.Set("Expressions", new[] { glass.Pkg.Add("MaterialExpressionTextureSampleParameter2D", "MaterialExpressionTextureSampleParameter2D_0", glass)
+            .Set("ParameterName", "Base").Set("Texture", Texture("/Game/Environment/Materials/T_Glass", 200, 220, 255)) });
+        ((JArray)lantern.Props["StaticMaterials"]).Add(S(("MaterialInterface", glass), ("MaterialSlotName", glass.Name)));
+        lantern.Key("Sections", new[] { S(("MaterialIndex", 0), ("FirstIndex", 0), ("NumTriangles", 8)), S(("MaterialIndex", 1), ("FirstIndex", 24), ("NumTriangles", 4)) });
         var fence = LevelMesh("/Game/Environment/Props/SM_Fence_Segment", "/Game/Environment/Materials/M_Wood", 200, 10, 100);
         var pine = LevelMesh("/Game/Environment/Foliage/SM_Pine_01", "/Game/Environment/Materials/M_Pine", 300, 300, 1200);
         var bush = LevelMesh("/Game/Environment/Foliage/SM_Bush_01", "/Game/Environment/Materials/M_Pine", 80, 80, 60);

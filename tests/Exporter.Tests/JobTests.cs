@@ -5,7 +5,7 @@ using CUE4Parse.UE4.Versions;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
-/// One test a job (/work/shared/jobs.md), on what Main wrote for the stand-in install: each checks a
+/// One test a job, on what Main wrote for the stand-in install: each checks a
 /// value computed from the sample's data (stubs/SampleGame), so it fails when that job breaks.
 /// </summary>
 [Collection("sample")]
@@ -100,6 +100,12 @@ public partial class JobTests(SampleRun run)
         Assert.Equal(2, System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)));   // IHDR width
         var moss = run.Json(Content + "Environment/Materials/MI_Rock_Moss.json");
         Assert.Equal(0.6, D(moss["Properties"]["ScalarParameterValues"][0]["ParameterValue"]), 5);
+        // The placed lantern's own materials: its glass section names M_Glass, whose default texture is written.
+        var lantern = Glb(run.File(Content + "Environment/Props/SM_Lantern_01.glb")).Json;
+        var glass = lantern["meshes"][0]["primitives"][1];
+        Assert.Equal(("M_Glass", 12), ((string)lantern["materials"][(int)glass["material"]]["name"], (int)lantern["accessors"][(int)glass["indices"]]["count"]));
+        string texture = (string)run.Json("materials.json")["M_Glass"]["Textures"]["Base"];
+        Assert.True(File.Exists(run.File(texture + ".png")));
     }
 
     // 4: face meshes: a morph delta copied onto its seam twin; an all-zero target given a buffer.
@@ -251,6 +257,7 @@ public partial class JobTests(SampleRun run)
         Assert.Equal("Biker", (string)biker["Names"]["CharacterName"]);
         Assert.Equal(86 + 1, D(biker["CapsuleHalfHeight"]));
         Assert.Equal(-88 - 1, D(biker["MeshTransform"]["T"][2]));
+        Assert.Equal(250, D(biker["Cameras"]["CounselorCamera"]["SpringArm"]["TargetArmLength"]));   // the template's spring arm
         Assert.True(File.Exists(run.File((string)biker["Body"])));
         Assert.True(File.Exists(run.File((string)((JObject)biker["Animations"]).Properties().First().Value["File"])));
         Assert.True(File.Exists(run.File((string)run.Json("faces/Biker_Counselor.json")["Face_JawOpen"]["File"])));

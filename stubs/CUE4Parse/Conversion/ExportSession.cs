@@ -43,9 +43,19 @@ public class ExportSession
             _queue.Add(exporter);
     }
 
-    // Writes every queued object to <baseDirectory>/<SavePath>.<ext>, one result per object.
-    public Task<IEnumerable<ExportResult>> RunAsync(string baseDirectory, ExportOptions options)
-        => Task.Run(() => (IEnumerable<ExportResult>)_queue.Select(e => Run(e, baseDirectory)).ToList());
+    // Writes every queued object to <baseDirectory>/<SavePath>.<ext>, one result per object; a
+    // mesh's materials follow it, each path once in the session (a queued one in its own place).
+    public Task<IEnumerable<ExportResult>> RunAsync(string baseDirectory, ExportOptions options) => Task.Run(() =>
+    {
+        var results = new List<ExportResult>();
+        foreach (var exporter in _queue)
+        {
+            results.Add(Run(exporter, baseDirectory));
+            foreach (var material in exporter.Materials.Where(m => m is not null && _paths.Add(m.GetPathName())))
+                results.Add(Run(new MaterialExporter(material), baseDirectory));
+        }
+        return (IEnumerable<ExportResult>)results;
+    });
 
     private static ExportResult Run(ExporterBase exporter, string baseDirectory)
     {

@@ -4,9 +4,11 @@ using CUE4Parse.UE4.Assets.Exports.Actor;
 using CUE4Parse.UE4.Assets.Exports.Component.Landscape;
 using CUE4Parse.UE4.Assets.Exports.Engine;
 using CUE4Parse.UE4.Assets.Exports.Material;
+using CUE4Parse.UE4.Assets.Exports.SkeletalMesh;
 using CUE4Parse.UE4.Assets.Exports.StaticMesh;
 using CUE4Parse.UE4.Assets.Exports.Texture;
 using CUE4Parse.UE4.Objects.Core.Math;
+using CUE4Parse.UE4.Objects.UObject;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -36,28 +38,48 @@ public abstract class ExporterBase
     // The file extension (with its dot) and the file's bytes; throws when the object can't be written.
     internal abstract (string Extension, byte[] Data) Export();
 
+    UMaterialInterface[] _materials;
+    // A mesh's material slots in order (null where a slot has none or it doesn't load); the session
+    // writes them beside the mesh.
+    internal UMaterialInterface[] Materials => _materials ??= MaterialSlots.Select(m => m?.Load<UMaterialInterface>()).ToArray();
+    private protected virtual IEnumerable<FPackageIndex> MaterialSlots => [];
+
     private protected static float[] Floats(JToken token) => token?.ToObject<float[]>() ?? [];
+
+    // The mesh as .glb, naming its material slots, a primitive per dump section.
+    private protected byte[] Glb(float[] positions, uint[] indices, List<(string Name, float[] Deltas)> morphs)
+        => GlbWriter.Write(Object.Name, positions, indices, morphs, [.. Materials.Select(m => m?.Name)],
+            [.. (Object.Json["Sections"] as JArray ?? []).Select(s => ((int)s["MaterialIndex"], (int)s["FirstIndex"], (int)s["NumTriangles"]))]);
 }
 
 public class StaticMeshExporter(UStaticMesh mesh) : ExporterBase(mesh)
 {
+    // Materials holds the StaticMaterials' interfaces, index-aligned.
+    private protected override IEnumerable<FPackageIndex> MaterialSlots => ((UStaticMesh)Object).Materials;
+
     internal override (string, byte[]) Export()
-        => (".glb", GlbWriter.Write(Object.Name, Floats(Object.Json["Vertices"]), Object.Json["Indices"].ToObject<uint[]>(), []));
+        => (".glb", Glb(Floats(Object.Json["Vertices"]), Object.Json["Indices"].ToObject<uint[]>(), []));
 }
 
 public class SkinnedAssetExporter(USkinnedAsset mesh) : ExporterBase(mesh)
 {
+    private protected override IEnumerable<FPackageIndex> MaterialSlots
+        => (Object as USkeletalMesh)?.SkeletalMaterials.Select(m => m?.MaterialInterface) ?? [];
+
     internal override (string, byte[]) Export()
     {
         var morphs = (Object.Json["MorphTargets"] as JArray ?? [])
             .Select(m => ((string)m["Name"], Floats(m["Deltas"]))).ToList();
-        return (".glb", GlbWriter.Write(Object.Name, Floats(Object.Json["Vertices"]), Object.Json["Indices"].ToObject<uint[]>(), morphs));
+        return (".glb", Glb(Floats(Object.Json["Vertices"]), Object.Json["Indices"].ToObject<uint[]>(), morphs));
     }
 }
 
 // All landscape components in one mesh, each component's vertices placed by its absolute transform.
 public class LandscapeMeshExporter(ALandscapeProxy landscape) : ExporterBase(landscape)
 {
+    private protected override IEnumerable<FPackageIndex> MaterialSlots
+        => Object.GetOrDefault<FPackageIndex>("LandscapeMaterial") is { } material ? [material] : [];
+
     internal override (string, byte[]) Export()
     {
         var positions = new List<float>();
@@ -77,7 +99,7 @@ public class LandscapeMeshExporter(ALandscapeProxy landscape) : ExporterBase(lan
             }
             indices.AddRange(component.Json["Indices"].ToObject<uint[]>().Select(i => first + i));
         }
-        return (".glb", GlbWriter.Write(Object.Name, [.. positions], [.. indices], []));
+        return (".glb", Glb([.. positions], [.. indices], []));
     }
 }
 

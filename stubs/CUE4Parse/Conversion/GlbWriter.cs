@@ -1,4 +1,4 @@
-// Part of the CUE4Parse stand-in (stubs/CUE4Parse): binary glTF 2.0 writer for one mesh with one primitive.
+// Part of the CUE4Parse stand-in (stubs/CUE4Parse): binary glTF 2.0 writer for one mesh, a primitive per section.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -6,9 +6,12 @@ namespace CUE4Parse_Conversion.Exporters;
 
 internal static class GlbWriter
 {
-    // positions: x,y,z per vertex; indices: triangles; morphs: name and x,y,z deltas per vertex.
+    // positions: x,y,z per vertex; indices: triangles; morphs: name and x,y,z deltas per vertex;
+    // materials: the slots' names (null for an empty slot); sections: a primitive each over its
+    // triangles with its slot's material, else one primitive over all with slot 0.
     // A target whose deltas are all zero gets an accessor without a buffer view (reads as zeros).
-    public static byte[] Write(string name, float[] positions, uint[] indices, List<(string Name, float[] Deltas)> morphs)
+    public static byte[] Write(string name, float[] positions, uint[] indices, List<(string Name, float[] Deltas)> morphs,
+        string[] materials, List<(int Material, int FirstIndex, int NumTriangles)> sections)
     {
         var bin = new MemoryStream();
         var views = new JArray();
@@ -38,22 +41,32 @@ internal static class GlbWriter
             return accessors.Count - 1;
         }
 
-        var primitive = new JObject
+        int position = Vec3(positions, 34962, true);
+        var primitives = new JArray();
+        foreach (var (material, first, triangles) in sections.Count > 0 ? sections : [(0, 0, indices.Length / 3)])
         {
-            ["attributes"] = new JObject { ["POSITION"] = Vec3(positions, 34962, true) },
-        };
-        accessors.Add(new JObject
-        {
-            ["bufferView"] = View(System.Runtime.InteropServices.MemoryMarshal.AsBytes(indices.AsSpan()), 34963),
-            ["componentType"] = 5125, ["count"] = indices.Length, ["type"] = "SCALAR",
-        });
-        primitive["indices"] = accessors.Count - 1;
-        primitive["mode"] = 4;
-        var mesh = new JObject { ["name"] = name, ["primitives"] = new JArray(primitive) };
+            accessors.Add(new JObject
+            {
+                ["bufferView"] = View(System.Runtime.InteropServices.MemoryMarshal.AsBytes(indices.AsSpan(first, 3 * triangles)), 34963),
+                ["componentType"] = 5125, ["count"] = 3 * triangles, ["type"] = "SCALAR",
+            });
+            var primitive = new JObject
+            {
+                ["attributes"] = new JObject { ["POSITION"] = position },
+                ["indices"] = accessors.Count - 1,
+                ["mode"] = 4,
+            };
+            if (material < materials.Length)
+                primitive["material"] = material;
+            primitives.Add(primitive);
+        }
+        var mesh = new JObject { ["name"] = name, ["primitives"] = primitives };
         if (morphs.Count > 0)
         {
-            primitive["targets"] = new JArray(morphs.Select(m =>
+            var targets = new JArray(morphs.Select(m =>
                 new JObject { ["POSITION"] = Vec3(m.Deltas, 34962, m.Deltas.Any(d => d != 0)) }));
+            foreach (var primitive in primitives)
+                primitive["targets"] = targets.DeepClone();
             mesh["extras"] = new JObject { ["targetNames"] = new JArray(morphs.Select(m => m.Name)) };
         }
 
@@ -68,6 +81,9 @@ internal static class GlbWriter
             ["bufferViews"] = views,
             ["buffers"] = new JArray(new JObject { ["byteLength"] = bin.Length }),
         };
+
+        if (materials.Length > 0)
+            gltf["materials"] = new JArray(materials.Select(m => m is null ? new JObject() : new JObject { ["name"] = m }));
 
         byte[] json = System.Text.Encoding.UTF8.GetBytes(gltf.ToString(Formatting.None));
         int jsonLength = (json.Length + 3) & ~3;
