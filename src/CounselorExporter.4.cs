@@ -125,7 +125,7 @@ partial class CounselorExporter
             var scs = bp.SimpleConstructionScript?.Load();
             if (scs is null) continue;
             foreach (var root in scs.GetOrDefault<FPackageIndex[]>("RootNodes", []))
-                Walk(root);
+                CollectCameras(root, overrides, result);
         }
         return result.Count > 0 ? result : null;
     }

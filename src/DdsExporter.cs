@@ -122,7 +122,7 @@ static class DdsExporter {
         for (int i = 0; i < 3; i++) o.Write(0u);
         o.Write(dxgi.Value);
         o.Write(3u); o.Write(4u);  // misc_flag 4
-        o.Write(6u); o.Write(0u);  // arraySize 6
+        o.Write(1u); o.Write(0u);  // arraySize 1: one cube, its six faces implied by the cube flag
         // DDS cube data is face-major: every mip of one face comes before the next face, so each
         // mip is sliced per face.
         for (int face = 0; face < 6; face++)

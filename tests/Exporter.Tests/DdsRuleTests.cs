@@ -36,7 +36,7 @@ public class DdsRuleTests
         Assert.Equal([.. Bytes(1, 32), .. Bytes(101, 8)], a.Data);
         Assert.Equal([4u, 4, 16, 1, 0, 77, 0, 1], lin.Fields);
         Assert.Equal(Bytes(1, 16), lin.Data);
-        Assert.Equal([1u, 1, 8, 2, 0xFE00, 10, 4, 6], cube.Fields);
+        Assert.Equal([1u, 1, 8, 2, 0xFE00, 10, 4, 1], cube.Fields);
         Assert.Equal(Enumerable.Range(0, 6).SelectMany(f => Bytes(8 * f, 8).Concat(Bytes(100 + 8 * f, 8))), cube.Data);
         Assert.False(File.Exists(Path.Combine(g.Dir, "SummerCamp/Content/Tex/T_Bad.dds")));
         Assert.Equal("""{"SummerCamp/Content/Tex/T_Lin":["TA_Clamp","TA_Wrap"]}""",

@@ -258,6 +258,9 @@ public partial class JobTests(SampleRun run)
         Assert.Equal(86 + 1, D(biker["CapsuleHalfHeight"]));
         Assert.Equal(-88 - 1, D(biker["MeshTransform"]["T"][2]));
         Assert.Equal(250, D(biker["Cameras"]["CounselorCamera"]["SpringArm"]["TargetArmLength"]));   // the template's spring arm
+        Assert.Equal(90, D(biker["Cameras"]["HidingCamera"]["SpringArm"]["TargetArmLength"]));
+        var hiding = run.Json("counselors/Athlete_Counselor.json")["Cameras"]["HidingCamera"];   // Athlete overrides it
+        Assert.Equal((120, 120, 82.4), (D(hiding["Settings"][0]["ArmLength"]), D(hiding["SpringArm"]["TargetArmLength"]), Math.Round(D(hiding["Camera"]["FieldOfView"]), 3)));
         Assert.True(File.Exists(run.File((string)biker["Body"])));
         Assert.True(File.Exists(run.File((string)((JObject)biker["Animations"]).Properties().First().Value["File"])));
         Assert.True(File.Exists(run.File((string)run.Json("faces/Biker_Counselor.json")["Face_JawOpen"]["File"])));
