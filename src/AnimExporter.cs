@@ -37,13 +37,14 @@ internal static class AnimExporter
                         totalRoot[0] += disp.X;
                         totalRoot[1] += disp.Y;
                         totalRoot[2] += disp.Z;
-                        // Segment length is divided by both rates. For example, a 0–2 s clip at
-                        // play rate 2 and rate scale 1 gives 1 s.
+                        // Segment length is divided by both rates; a zero play rate counts as 1 and a
+                        // negative one by its size. For example, a 0–2 s clip at play rate 2 and
+                        // rate scale 1 gives 1 s.
                         segments.Add(new
                         {
                             anim = seq.Name,
                             startTime = seg.StartPos / rateScale,
-                            length = (seg.AnimEndTime - seg.AnimStartTime) / seg.AnimPlayRate / rateScale,
+                            length = (seg.AnimEndTime - seg.AnimStartTime) / (seg.AnimPlayRate == 0f ? 1f : Math.Abs(seg.AnimPlayRate)) / rateScale,
                             rootMotion = new[] { disp.X, disp.Y, disp.Z }
                         });
                     }

@@ -138,7 +138,7 @@ internal static class Collision
                 return null;
             foreach (var r in body?.GetOrDefault<FStructFallback?>("CollisionResponses")?.GetOrDefault("ResponseArray", Array.Empty<FStructFallback>()) ?? [])
                 if (r.GetOrDefault<FName?>("Channel")?.Text == channel)
-                    return r.GetOrDefault<string?>("Response");
+                    return r.GetOrDefault<string?>("Response")?.Split("::")[^1];   // "ECollisionResponse::ECR_Block" -> "ECR_Block"
             return "ECR_Block";
         }
         if (profiles.TryGetValue(profile, out var p))

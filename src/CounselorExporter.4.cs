@@ -107,14 +107,14 @@ partial class CounselorExporter
             if (icon?.ExportType == "ILLDynamicCameraComponent" && result[name] is null)
             {
                 // Settings, spring arm and camera are read from the template when there is one,
-                // otherwise from the node itself.
-                var meta = MergedProps(kv => kv, cdo ?? node, null);
+                // otherwise from the node itself, with the override merged over it.
+                var meta = MergedProps(kv => kv, cdo ?? node, overrides.GetValueOrDefault(name));
                 result[name] = new JObject
                 {
                     ["Settings"] = meta["MovementBasedSettings"] ?? new JArray(),
                     ["Use2DVelocity"] = meta["bUse2DVelocity"] ?? true,
-                    ["SpringArm"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("SpringArm")?.Load(), cdo ?? node, null),
-                    ["Camera"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("Camera")?.Load(), cdo ?? node, null)
+                    ["SpringArm"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("SpringArm")?.Load(), cdo ?? node, overrides.GetValueOrDefault(name)),
+                    ["Camera"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("Camera")?.Load(), cdo ?? node, overrides.GetValueOrDefault(name))
                 };
             }
             foreach (var child in node.GetOrDefault<FPackageIndex[]>("ChildNodes", []))

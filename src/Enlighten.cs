@@ -454,9 +454,9 @@ internal static class Enlighten
         var cells = new JArray();
         foreach (var sys in index["systems"])
         {
-            // Only terrain systems that produced a GESG block and have both geiw and gerd files
-            // are fitted.
-            if (sys["package"].ToString() != Terrain || !(bool)sys["gesg"]) continue;
+            // Only terrain systems that produced a GESG block, have an atlas allocation and both
+            // geiw and gerd files are fitted.
+            if (sys["package"].ToString() != Terrain || !(bool)sys["gesg"] || sys["atlas"] is not JArray { Count: > 0 }) continue;
             var name = sys["name"].ToString();
             var geiwP = Path.Combine(dir, $"{Terrain}.{name}.geiw.bin");
             var gerdP = Path.Combine(dir, $"{Terrain}.{name}.gerd.bin");

@@ -35,7 +35,7 @@ internal static class GrabKills {
     /// Drops the object name and maps the content root onto /Game, e.g. "/SummerCamp/Content/A/B.B"
     /// becomes "/Game/A/B".
     /// </summary>
-    private static string GamePath(string objectPath) => "/Game/" + objectPath.Split('.')[0].TrimStart('/').Replace("SummerCamp/Content/", "").Replace("Game/", "");
+    private static string GamePath(string objectPath) => "/Game/" + System.Text.RegularExpressions.Regex.Replace(objectPath.Split('.')[0].TrimStart('/'), "^(SummerCamp/Content|Game)/", "");
 
     private static GrabKill Resolve(IFileProvider provider, FPackageIndex k) {
         var bp = k.Load<UBlueprintGeneratedClass>();
@@ -43,9 +43,9 @@ internal static class GrabKills {
         if (cdo == null) return null;
         var klass = bp.GetPathName().Split('.')[0].TrimStart('/');
         var component = Obj("ContextKillComponent");
-        // The interactor's montage fills the Hers fields and the victim's fills the His fields.
-        var her = Montage("InteractorSpecialClass");
-        var his = Montage("VictimSpecialClass");
+        // The interactor's (the killer's) montage fills the His fields and the victim's fills the Hers fields.
+        var his = Montage("InteractorSpecialClass");
+        var her = Montage("VictimSpecialClass");
         // Both montages must resolve; otherwise the kill is left out of the list.
         if (her == null || his == null) { Console.WriteLine($"grab kill {bp.Name}: no montages"); return null; }
         var w = cdo.GetOrDefault("WeaponClass", new FSoftObjectPath()).AssetPathName.Text;
@@ -59,7 +59,7 @@ internal static class GrabKills {
             cdo.GetOrDefault<CUE4Parse.UE4.Objects.Core.i18N.FText>("FriendlyName")?.Text ?? "",
             cdo.GetOrDefault<CUE4Parse.UE4.Objects.Core.i18N.FText>("Description")?.Text ?? "",
             icon?.Name ?? "",
-            her.Value.Item1, her.Value.Item2, his.Value.Item1, his.Value.Item2);
+            his.Value.Item1, his.Value.Item2, her.Value.Item1, her.Value.Item2);
 
         UObject Obj(string name) =>
             ((AbstractPropertyHolder)cdo).GetOrDefault<FPackageIndex>(name)?.Load();

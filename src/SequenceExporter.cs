@@ -15,6 +15,7 @@ static class SequenceExporter
         // Shared or cyclic sub-sequences get queued repeatedly; this set exports each package once
         // and lets the loop end.
         var seen = new HashSet<string>();
+        var written = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         while (queue.TryDequeue(out var package))
         {
             if (!seen.Add(package)) continue;
@@ -70,6 +71,8 @@ static class SequenceExporter
                 ["Tracks"] = tracks
             };
             var file = Path.Combine(outPath, root["Name"] + ".json");
+            // A name another package's sequence already took is qualified by this package's path.
+            if (!written.Add(file)) file = Path.Combine(outPath, package.TrimStart('/').Replace('/', '.') + ".json");
             File.WriteAllText(file, layout.ToString(Formatting.Indented));
             Console.WriteLine($"{file}: {possessables.Count} bindings, {tracks.Count} tracks");
         }

@@ -26,7 +26,7 @@ internal class SoundExporter
     private string OutDir;
     private Func<string, string> ToFile;
     private readonly HashSet<string> written = new(StringComparer.OrdinalIgnoreCase);
-    private readonly Dictionary<string, string> waves = new(StringComparer.OrdinalIgnoreCase);
+    private readonly Dictionary<string, string?> waves = new(StringComparer.OrdinalIgnoreCase);
 
     // The character animation graphs whose footstep switches the engine evaluates.
     public const string CounselorAnimBp = "/Game/Characters/Counselors/Base/Base_Counselor_AnimBP";
@@ -222,7 +222,7 @@ internal class SoundExporter
     // share one file.
     private string? WaveFile(USoundWave wave)
     {
-        // Keyed by wave name, case-insensitively. A failed decode is cached as "" so it isn't
+        // Keyed by wave name, case-insensitively. A failed decode is cached as null so it isn't
         // decoded again.
         if (waves.TryGetValue(wave.Name, out var cached)) return cached;
         SoundDecoder.Decode(wave, true, out var fmt, out var data);
@@ -234,7 +234,7 @@ internal class SoundExporter
             File.WriteAllBytes(Path.Combine(Dir, file), data);
         }
         else Console.WriteLine($"wave {wave.Name}: no data");
-        waves[wave.Name] = file ?? "";
+        waves[wave.Name] = file;
         return file;
     }
 
@@ -326,7 +326,7 @@ internal class SoundExporter
                 var walk = names.Count(static n => n is not null && n.Contains("Walk", StringComparison.OrdinalIgnoreCase));
                 grouped.Add(new JObject
                 {
-                    ["Gender"] = female >= male ? "female" : "male",
+                    ["Gender"] = female + male == 0 ? "" : female >= male ? "female" : "male",
                     ["Gait"] = functionName == "GetLandingSound" ? "land" : run > walk ? "run" : walk > run ? "walk" : "",
                     ["Surfaces"] = new JArray(names),
                     ["Default"] = fallback is null ? null : NameOf(fallback)

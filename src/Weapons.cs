@@ -43,8 +43,7 @@ static class Weapons
 
     /// <summary>/SummerCamp/Content/... → /Game/... (the exporter expects a game path).</summary>
     static string GamePath(string objectPath) =>
-        "/Game/" + objectPath.Split('.')[0].TrimStart('/')
-            .Replace("SummerCamp/Content/", "").Replace("Game/", "");
+        "/Game/" + Regex.Replace(objectPath.Split('.')[0].TrimStart('/'), "^(SummerCamp/Content|Game)/", "");
 
     public static List<Weapon> All(IFileProvider provider, IEnumerable<string> jasons)
     {
@@ -52,7 +51,7 @@ static class Weapons
             return cache;
 
         // While Build runs this is an empty list. If it throws outside the per-weapon try, the
-        // empty list stays, and later calls return it without retrying.
+        // cache is cleared, so a later call tries again.
         cache = [];
         static List<Weapon> Build(IFileProvider provider, IEnumerable<string> jasons)
         {
@@ -149,7 +148,8 @@ static class Weapons
             Console.WriteLine($"weapons: {found.Count}");
             return found;
         }
-        cache = Build(provider, jasons);
+        try { cache = Build(provider, jasons); }
+        catch { cache = null; throw; }
         return cache;
     }
 

@@ -61,7 +61,7 @@ internal partial class CounselorExporter
 
     string Shake(FPackageIndex cls)
     {
-        string name = cls.Name.Replace("_C", "");
+        string name = cls.Name.EndsWith("_C") ? cls.Name[..^2] : cls.Name;
         string? path = cls.ResolvedObject?.GetPathName(true);
         // Only the first path seen for a name is kept. Without a resolved path the name is still
         // returned but not recorded.

@@ -41,7 +41,7 @@ static partial class Game
         var (knife, knifeCdo) = ClassIn("/Game/Blueprints/Items", "ThrowingKnife", NativeClass("SCThrowingKnifeProjectile"));
         var collision = knife.Pkg.Add("SphereComponent", "CollisionComp", knifeCdo).Set("SphereRadius", 6f)
             .Set("BodyInstance", S(("CollisionProfileName", "Custom"), ("CollisionEnabled", "ECollisionEnabled::QueryOnly"),
-                ("CollisionResponses", S(("ResponseArray", new[] { S(("Channel", "Pawn"), ("Response", "ECR_Overlap")), S(("Channel", "WorldDynamic"), ("Response", "ECR_Block")) })))));
+                ("CollisionResponses", S(("ResponseArray", new[] { S(("Channel", "Pawn"), ("Response", "ECollisionResponse::ECR_Overlap")), S(("Channel", "WorldDynamic"), ("Response", "ECollisionResponse::ECR_Block")) })))));
         knife.Pkg.Add("ProjectileMovementComponent", "ProjectileMovement", knifeCdo).Set("InitialSpeed", 3000f).Set("ProjectileGravityScale", 0.5f);
         var knifeScs = Scs(knife);
         var (bladeNode, blade) = ScsNode(knifeScs, null, "KnifeMesh", "StaticMeshComponent");
@@ -63,7 +63,7 @@ static partial class Game
         trapMesh.Set("SkeletalMesh", Skeletal(Mvp.TrapMesh, ["Root", "Jaw_L", "Jaw_R"], [V(0, 0, 0), V(0, -8, 2), V(0, 8, 2)]));
         var (_, trigger) = ScsNode(trapScs, trapMeshNode, "Trigger", "BoxComponent");
         trigger.Set("BoxExtent", V(30, 30, 10)).Set("RelativeLocation", V(0, 0, 10))
-            .Set("BodyInstance", S(("CollisionProfileName", "Custom"), ("CollisionResponses", S(("ResponseArray", new[] { S(("Channel", "Pawn"), ("Response", "ECR_Overlap")) })))));
+            .Set("BodyInstance", S(("CollisionProfileName", "Custom"), ("CollisionResponses", S(("ResponseArray", new[] { S(("Channel", "Pawn"), ("Response", "ECollisionResponse::ECR_Overlap")) })))));
         ScsNode(trapScs, trapMeshNode, "KillComp", "SCContextKillComponent").Template.Set("KillInfo", trapKill).Set("bUseKillCamera", false);
         trapCdo.Set("TrapSound", Cue("/Game/Sounds/Gameplay/Traps/BearTrap_Snap_Cue")).Set("DisarmTime", 3f).Set("HUDIcon", Tex("/Game/UI/Textures/Icons/T_Icon_BearTrap", 90, 90, 90));
 

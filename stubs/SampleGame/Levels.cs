@@ -79,7 +79,7 @@ static partial class Game
         Comp(fire, "PointLightComponent", "FireLight", fireRoot).Template(campfire.Light).Set("Intensity", 8000f);
         Comp(fire, "SphereComponent", "HeatZone", fireRoot).Set("SphereRadius", 200f)
             .Set("BodyInstance", S(("CollisionProfileName", "Custom"), ("CollisionEnabled", "ECollisionEnabled::QueryOnly"),
-                ("CollisionResponses", S(("ResponseArray", new[] { S(("Channel", "Pawn"), ("Response", "ECR_Block")), S(("Channel", "WorldDynamic"), ("Response", "ECR_Overlap")) })))));
+                ("CollisionResponses", S(("ResponseArray", new[] { S(("Channel", "Pawn"), ("Response", "ECollisionResponse::ECR_Block")), S(("Channel", "WorldDynamic"), ("Response", "ECollisionResponse::ECR_Overlap")) })))));
         // A lantern attached to the campfire at a socket.
         var lanternComp = MeshActor(map, "Lantern_1", lantern, V(30, 0, 120));
         lanternComp.Set("AttachParent", fireRoot).Set("AttachSocketName", "LanternHook");
@@ -97,7 +97,7 @@ static partial class Game
                 .Set("SplineParams", S(("StartPos", V(0, 0, 0)), ("StartTangent", V(200, 10 * i, 0)), ("StartScale", V2(1, 1)), ("StartRoll", 0f), ("StartOffset", V2(0, 0)),
                     ("EndPos", V(200, 50, 5 * i)), ("EndTangent", V(200, 40, 0)), ("EndScale", V2(1 + 0.1f * i, 1)), ("EndRoll", 0.1f * i), ("EndOffset", V2(0, 2 * i))))
                 .Set("BodyInstance", S(("CollisionProfileName", "Custom"), ("CollisionEnabled", "ECollisionEnabled::QueryAndPhysics"),
-                    ("CollisionResponses", S(("ResponseArray", new[] { S(("Channel", "Camera"), ("Response", "ECR_Ignore")), S(("Channel", "Vehicle"), ("Response", "ECR_Overlap")) })))));
+                    ("CollisionResponses", S(("ResponseArray", new[] { S(("Channel", "Camera"), ("Response", "ECollisionResponse::ECR_Ignore")), S(("Channel", "Vehicle"), ("Response", "ECollisionResponse::ECR_Overlap")) })))));
             if (i == 1)
                 seg.Set("ForwardAxis", "ESplineMeshAxis::Y").Set("SplineUpDir", V(0, 0.2f, 1)).Set("SplineBoundaryMin", -100f).Set("SplineBoundaryMax", 100f).Set("bSmoothInterpRollScale", true);
         }
@@ -114,7 +114,7 @@ static partial class Game
         // Volumes: blocking (one blocks pawns, one only vehicles), audio, navigation bounds, mini map, water.
         Volume(map, "BlockingVolume", "BlockingVolume_1", V(3000, 0, 0), V(100, 1000, 500), S(("CollisionProfileName", "BlockAll")));
         Volume(map, "BlockingVolume", "BlockingVolume_2", V(-3000, 0, 0), V(200, 200, 200), S(("CollisionProfileName", "Custom"),
-            ("CollisionResponses", S(("ResponseArray", new[] { "Pawn", "Camera", "WorldDynamic" }.Select(c => S(("Channel", c), ("Response", "ECR_Ignore"))))))));
+            ("CollisionResponses", S(("ResponseArray", new[] { "Pawn", "Camera", "WorldDynamic" }.Select(c => S(("Channel", c), ("Response", "ECollisionResponse::ECR_Ignore"))))))));
         Volume(map, "AudioVolume", "AudioVolume_Lake", V(0, 3000, 0), V(1500, 1500, 400), null).Actor.Set("Priority", 2f)
             .Set("Settings", S(("bApplyReverb", true), ("Volume", 0.8f)));
         Volume(map, "NavMeshBoundsVolume", "NavMeshBoundsVolume_1", V(0, 0, 0), V(5000, 5000, 1000), null);

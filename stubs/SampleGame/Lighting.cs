@@ -195,7 +195,8 @@ static partial class Game
     }
 
     /// <summary>The terrain: landscape clusters on a 3x3 grid per land cell, two systems; the second also has a cell
-    /// with too few clusters to fit, a cluster without quads and one without texel references.</summary>
+    /// with too few clusters to fit, a cluster without quads and one without texel references. A third has no
+    /// atlas allocation.</summary>
     static void TerrainLighting(Pkg p, Exp level, int li)
     {
         var components = p.Exports.Where(e => e.Type == "LandscapeComponent").ToList();
@@ -215,6 +216,9 @@ static partial class Game
             EnlightenSystem(p, level, s, LightGuid(li, 900 + s), alloc, components.Where((_, i) => i % specs.Length == s).Select(c => (string)c.Props["EnlightenId"]),
                 SystemData(clusters, (x, y) => ((x - x0) / 200 + 0.02 * (y - y0) / 200, (y - y0) / 200)));
         }
+        // A third system with a GESG block but no atlas allocation: it has no base to fit against.
+        p.Add("EnlightenSystem", "EnlightenSystem_2", level).Set("SystemGuid", LightGuid(li, 902)).Set("AtlasAllocations", new JArray())
+            .Native = SystemData(Grid(1, 1), (x, y) => (x / 200, y / 200));
         var records = new Raw();
         records.Write(0);
         foreach (var c in components)

@@ -22,7 +22,8 @@ public sealed class ProfilesGame : IDisposable
              {"Type":"BoxComponent","Name":"Plain","Properties":{}},
              {"Type":"BoxComponent","Name":"Custom","Properties":{"BodyInstance":{"CollisionProfileName":"Custom",
               "CollisionEnabled":"ECollisionEnabled::QueryAndPhysics","CollisionResponses":{"ResponseArray":[
-              {"Channel":"Pawn","Response":"ECR_Ignore"},{"Channel":"WorldDynamic","Response":"ECR_Overlap"}]}}}},
+              {"Channel":"Pawn","Response":"ECollisionResponse::ECR_Block"},{"Channel":"Camera","Response":"ECollisionResponse::ECR_Overlap"},
+              {"Channel":"WorldDynamic","Response":"ECollisionResponse::ECR_Ignore"}]}}}},
              {"Type":"BoxComponent","Name":"CustomPhysics","Properties":{"BodyInstance":{"CollisionProfileName":"Custom",
               "CollisionEnabled":"ECollisionEnabled::PhysicsOnly"}}}]
             """),
@@ -64,8 +65,8 @@ public class CollisionRuleTests(ProfilesGame profiles)
     [InlineData("Gone", "BlockAll", true, true, true, true, true)]
     // no BodyInstance: the caller's default profile
     [InlineData("Plain", "TinyGhost", false, false, false, false, false)]
-    // Custom: the component's own responses, unlisted channels block
-    [InlineData("Custom", "BlockAll", false, true, false, true, true)]
+    // Custom: the component's own responses (enum values with their type), unlisted channels block
+    [InlineData("Custom", "BlockAll", true, false, false, true, false)]
     [InlineData("CustomPhysics", "BlockAll", false, false, false, false, false)]
     public void ProfilesAnswerPerChannel(string comp, string fallback, bool pawn, bool camera, bool worldDynamic, bool visibility, bool queried)
     {

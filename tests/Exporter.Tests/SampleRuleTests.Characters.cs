@@ -164,6 +164,20 @@ public class SequenceSampleRuleTests(SampleRun run)
         Assert.Equal("CurrentFocalLength", (string)tracks[3]["Props"]["PropertyName"]);
         Assert.Equal(camera, (string)tracks[5]["Sections"].Single()["Props"]["CameraGuid"]);
     }
+
+    // Two folders each hold a sequence named Shot: the first keeps the name, the second is written under its package path.
+    [Fact]
+    public void SameNamedSequences_BothWritten()
+    {
+        static string Shot(int end) => """
+            [{"Type":"LevelSequence","Name":"Shot","Properties":{"MovieScene":"@A/Shot.1 MovieScene"}},
+             {"Type":"MovieScene","Name":"MovieScene","Properties":{"PlaybackRange":{"UpperBound":{"Value":END}}}}]
+            """.Replace("END", end.ToString());
+        using var g = new TinyGame(("SummerCamp/Content/A/Shot.json", Shot(2)), ("SummerCamp/Content/B/Shot.json", Shot(5)));
+        SequenceExporter.Write(g.Provider, g.Dir, [Content + "A/Shot", Content + "B/Shot"]);
+        Assert.Equal((2, 5), ((int)JObject.Parse(File.ReadAllText(Path.Combine(g.Dir, "sequences/Shot.json")))["End"],
+            (int)JObject.Parse(File.ReadAllText(Path.Combine(g.Dir, "sequences/SummerCamp.Content.B.Shot.json")))["End"]));
+    }
 }
 
 [Collection("sample")]

@@ -178,6 +178,8 @@ public class EnlightenRuleTests(SampleRun run)
     public void TerrainCellsFitAtlasUvFromPositionWithTheirResidual()
     {
         var cells = run.Json("enlighten/CrystalLake_Small_Terrain.land.json")["cells"];
+        // The third terrain system has a GESG block but no atlas allocation: indexed, not fitted.
+        Assert.Empty(run.Json("enlighten/index.json")["systems"].Single(s => (string)s["name"] == "EnlightenSystem_2" && (bool)s["gesg"])["atlas"]);
         // Cell (2, 2) has 3 clusters: too few to fit. Cell (1, 2) also holds a cluster without quads
         // and one without texel references, both left out.
         Assert.Equal(["1,1", "2,1", "1,2"], cells.Select(c => string.Join(",", c["cell"].Values<int>())));
