@@ -101,20 +101,21 @@ partial class CounselorExporter
             var cdo = node.GetOrDefault<FPackageIndex?>("ComponentTemplate")?.Load();
             // An inherited-component override, when present, decides the component type ahead of
             // the construction-script template.
-            var icon = overrides.GetValueOrDefault(name) ?? cdo;
+            var over = overrides.GetValueOrDefault(name);
+            var icon = over ?? cdo;
             // The first class to define a camera name keeps it. Because the chain is most-derived
             // first, base-class nodes with the same name are ignored.
             if (icon?.ExportType == "ILLDynamicCameraComponent" && result[name] is null)
             {
                 // Settings, spring arm and camera are read from the template when there is one,
                 // otherwise from the node itself, with the override merged over it.
-                var meta = MergedProps(kv => kv, cdo ?? node, overrides.GetValueOrDefault(name));
+                var meta = MergedProps(kv => kv, cdo ?? node, over);
                 result[name] = new JObject
                 {
                     ["Settings"] = meta["MovementBasedSettings"] ?? new JArray(),
                     ["Use2DVelocity"] = meta["bUse2DVelocity"] ?? true,
-                    ["SpringArm"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("SpringArm")?.Load(), cdo ?? node, overrides.GetValueOrDefault(name)),
-                    ["Camera"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("Camera")?.Load(), cdo ?? node, overrides.GetValueOrDefault(name))
+                    ["SpringArm"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("SpringArm")?.Load(), cdo ?? node, over),
+                    ["Camera"] = MergedProps(on => on.GetOrDefault<FPackageIndex?>("Camera")?.Load(), cdo ?? node, over)
                 };
             }
             foreach (var child in node.GetOrDefault<FPackageIndex[]>("ChildNodes", []))
