@@ -76,7 +76,7 @@ internal class ActorInfo
     public List<Newtonsoft.Json.Linq.JObject>? Components;
     public List<float[]>? Hulls;
     public bool HullsBlockPawn = true, HullsBlockCamera = true, HullsBlockWorldDynamic = true, HullsBlockVehicle = true;
-    // Local-space AABB of the actor's collision components (mins.xyz,maxs.xyz).
+    // World-space AABB of the brush body's convex vertices (mins.xyz,maxs.xyz).
     public float[]? Bounds;
 }
 

@@ -8,11 +8,11 @@ static class MeshMaterials
         // An existing non-empty list is kept as is; only an empty one is filled from the raw
         // property.
         if (sm.StaticMaterials.Length != 0) return;
-        var sms = sm.GetOrDefault("StaticMaterials", System.Array.Empty<FStaticMaterial>(), System.StringComparison.Ordinal);
-        if (sms.Length == 0) return;
-        typeof(UStaticMesh).GetProperty("StaticMaterials")!.SetValue(sm, sms);
+        var staticMaterials = sm.GetOrDefault("StaticMaterials", System.Array.Empty<FStaticMaterial>(), System.StringComparison.Ordinal);
+        if (staticMaterials.Length == 0) return;
+        typeof(UStaticMesh).GetProperty("StaticMaterials")!.SetValue(sm, staticMaterials);
         // Materials is rebuilt from the same array, so both stay index-aligned.
-        typeof(UStaticMesh).GetProperty("Materials")!.SetValue(sm, sms.Select(m => m.MaterialInterface).ToArray());
+        typeof(UStaticMesh).GetProperty("Materials")!.SetValue(sm, staticMaterials.Select(m => m.MaterialInterface).ToArray());
     }
 
     public static Dictionary<string, string>? OverrideMap(UStaticMesh mesh, FPackageIndex[] overrides, Action<CUE4Parse.UE4.Assets.Exports.UObject> queue)
@@ -24,11 +24,11 @@ static class MeshMaterials
         for (int i = 0; i < overrides.Length && i < mesh.StaticMaterials.Length; i++)
         {
             if (overrides[i]?.Load() is not CUE4Parse.UE4.Assets.Exports.Material.UMaterialInterface o) continue;
-            var want = mesh.StaticMaterials[i].MaterialInterface?.Name;
-            if (want is not null && want != o.Name)
+            var ownName = mesh.StaticMaterials[i].MaterialInterface?.Name;
+            if (ownName is not null && ownName != o.Name)
             {
                 queue(o);
-                (map ??= [])[want] = o.Name;
+                (map ??= [])[ownName] = o.Name;
             }
         }
         // Null when no slot differs from the mesh's own material.

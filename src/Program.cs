@@ -639,7 +639,7 @@ partial class Program
             var volumes = new JArray();
             // Only the main map package is read, not its streamed sublevels. A volume counts as
             // water when it sets bWaterVolume.
-            foreach (var export in provider.LoadPackage(PackagePath("/Game/Maps/CrystalLake_Small/CrystalLake_Small")).GetExports())
+            foreach (var export in provider.LoadPackage(PackagePath(Mvp.Map)).GetExports())
             {
                 if (!export.GetOrDefault<bool>("bWaterVolume"))
                     continue;
@@ -880,10 +880,10 @@ partial class Program
                 // name in different folders share one entry, and the last file enumerated wins.
                 materials[export.Name] = info;
             }
-            string path2 = Path.Combine(root, "materials.json");
-            File.WriteAllText(path2, System.Text.Json.JsonSerializer.Serialize(materials,
+            string materialsFile = Path.Combine(root, "materials.json");
+            File.WriteAllText(materialsFile, System.Text.Json.JsonSerializer.Serialize(materials,
                 new JsonSerializerOptions { IncludeFields = true }));
-            Console.WriteLine($"{path2}: {materials.Count} materials, {materials.Values.Count(m => m.Blend != "BLEND_Opaque")} not opaque");
+            Console.WriteLine($"{materialsFile}: {materials.Count} materials, {materials.Values.Count(m => m.Blend != "BLEND_Opaque")} not opaque");
             // Logs the 15 masters that the most materials derive from.
             foreach (var g in materials.Values.GroupBy(m => m.Master).OrderByDescending(g => g.Count()).Take(15))
                 Console.WriteLine($"  {g.Count(),4} {g.Key}");
@@ -1043,14 +1043,13 @@ partial class Program
                 info.Landscape = LandscapeGraph(o);
                 // For these masters, function-call textures are slotted by texture name suffix
                 // before sampler type. For all other masters, sampler type comes first.
-                string[] jasonClone =
+                string[] suffixSlottedMasters =
                 [
                     "M_JasonV3_Axe", "M_JasonV4_PigSplitter",
                     "M_JasonV5_Shears", "M_JasonV8_Axe",
                     "M_Weapon_Spear_01b_BloodMask",
                 ];
-                bool jason = jasonClone.Contains(o.Name);
-                FunctionCallTextures(o, info, bySuffix: jason);
+                FunctionCallTextures(o, info, bySuffix: suffixSlottedMasters.Contains(o.Name));
                 return;
             }
 
@@ -1169,15 +1168,14 @@ partial class Program
         foreach (var blend in blends)
         foreach (var layer in blend.GetOrDefault<CUE4Parse.UE4.Assets.Objects.FStructFallback[]>("Layers", [])!)
         {
-            var lp = (CUE4Parse.UE4.Assets.Exports.AbstractPropertyHolder)layer;
-            string name = lp.GetOrDefault<CUE4Parse.UE4.Objects.UObject.FName>("LayerName").Text;
+            string name = layer.GetOrDefault<CUE4Parse.UE4.Objects.UObject.FName>("LayerName").Text;
             if (!layers.TryGetValue(name, out var l))
             {
                 layers[name] = l = new LandscapeLayer { Name = name, };
                 root.Layers.Add(l);
             }
-            string expr = ExpressionName(lp.GetOrDefault<CUE4Parse.UE4.Objects.Engine.FExpressionInput>("LayerInput"));
-            string texture = LandscapeSampleName(expr, exprs);
+            string expr = ExpressionName(layer.GetOrDefault<CUE4Parse.UE4.Objects.Engine.FExpressionInput>("LayerInput"));
+            string texture = LandscapeSampleTexture(expr, exprs);
             if (texture is null) continue;
             if (blend.Name == color) l.Diffuse = texture;
             else if (blend.Name == normal) l.Normal = texture;
@@ -1193,7 +1191,7 @@ partial class Program
         return string.IsNullOrEmpty(name) || name == "None" ? null : name;
     }
 
-    static string LandscapeSampleName(string expr, Dictionary<string, CUE4Parse.UE4.Assets.Exports.UObject> exprs)
+    static string LandscapeSampleTexture(string expr, Dictionary<string, CUE4Parse.UE4.Assets.Exports.UObject> exprs)
     {
         // Only a texture sample connected directly counts. Anything between the layer input and
         // the sample yields null.
