@@ -21,7 +21,7 @@ partial class CounselorExporter
                                   "/Game/Characters/Counselors/Gore/GoreCAps/gorecap_meat_D","/Game/Characters/Counselors/Gore/GoreCAps/gorecap_meat_AO","/Game/Characters/Counselors/Gore/GoreCAps/gorecap_meat_normal" })
             TexturePath(new JObject { ["AssetPathName"] = p }, queue);
 
-        var overrides = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
+        var partProps = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
         var limbMeshes = new Dictionary<string, USkeletalMesh>(StringComparer.OrdinalIgnoreCase);
         var chain = new List<UStruct>();
         // Built root-first so that each derived class is merged over its base. The most-derived
@@ -32,12 +32,12 @@ partial class CounselorExporter
         foreach (var export in classExport.Owner?.GetExports() ?? [])
         {
             if (export.ExportType != "SCCharacterBodyPartComponent") continue;
-            var cdo = JObject.Parse(JsonConvert.SerializeObject(export))["Properties"] as JObject ?? new JObject();
+            var props = JObject.Parse(JsonConvert.SerializeObject(export))["Properties"] as JObject ?? new JObject();
             // Nested objects merge key by key, but arrays are replaced whole. A subclass that
             // redefines an array such as CombatDamageGoreInfo drops the base entries instead of
             // appending to them.
-            if (overrides.TryGetValue(export.Name, out var existing)) existing.Merge(cdo, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
-            else overrides[export.Name] = cdo;
+            if (partProps.TryGetValue(export.Name, out var existing)) existing.Merge(props, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+            else partProps[export.Name] = props;
             // The last write wins, so a limb mesh set in a more derived class replaces the base
             // one.
             if (export.GetOrDefault<FPackageIndex?>("SkeletalMesh")?.Load<USkeletalMesh>() is { } sm)
@@ -45,15 +45,15 @@ partial class CounselorExporter
         }
 
         var dict = new JObject();
-        foreach (var (name, p) in overrides)
+        foreach (var (name, p) in partProps)
         {
             var masks = new JObject();
             foreach (var w in p["CombatDamageGoreInfo"] as JArray ?? [])
             {
                 // Takes the name between the quotes. For example, "BlueprintGeneratedClass'Axe_C'"
                 // splits into ["BlueprintGeneratedClass", "Axe_C", ""], and [^2] gives "Axe_C".
-                var fn = w["WeaponType"]?["ObjectName"]?.ToString().Split('\'')[^2];
-                if (fn != null && TexturePath(w["BloodMask"], queue) is { } bm) masks[fn] = bm;
+                var weaponType = w["WeaponType"]?["ObjectName"]?.ToString().Split('\'')[^2];
+                if (weaponType != null && TexturePath(w["BloodMask"], queue) is { } bm) masks[weaponType] = bm;
             }
             dict[name] = new JObject {
                 ["Parameter"] = p["TextureParameterName"],
@@ -137,9 +137,9 @@ partial class CounselorExporter
         return string.IsNullOrEmpty(name)||name=="None"?null:Texture(provider.LoadPackageObject<UTexture>(name));
     }
     IEnumerable<(string, UObject)> Emotes()
-        => from i in provider.Files.Keys.Where(k => k.StartsWith("SummerCamp/Content/Blueprints/Emotes/") && k.EndsWith(".uasset")).Order().Select(f => f[..^".uasset".Length])
-           let name = i.Split('/')[^1]
-           let cdo = provider.LoadPackageObject(i + "." + i.Split('/')[^1] + "_C") is UBlueprintGeneratedClass bp ? bp.ClassDefaultObject.Load() : null
+        => from path in provider.Files.Keys.Where(k => k.StartsWith("SummerCamp/Content/Blueprints/Emotes/") && k.EndsWith(".uasset")).Order().Select(f => f[..^".uasset".Length])
+           let name = path.Split('/')[^1]
+           let cdo = provider.LoadPackageObject(path + "." + path.Split('/')[^1] + "_C") is UBlueprintGeneratedClass bp ? bp.ClassDefaultObject.Load() : null
            where cdo != null
            select (name, cdo);
 
@@ -152,15 +152,13 @@ partial class CounselorExporter
 
     public void ExportPerks()
     {
-        var arr = new JObject();
-        foreach (var i in provider.Files.Keys.Where(k => k.StartsWith("SummerCamp/Content/Blueprints/Perks/") && k.EndsWith(".uasset")).Order())
+        var perks = new JObject();
+        foreach (var file in provider.Files.Keys.Where(k => k.StartsWith("SummerCamp/Content/Blueprints/Perks/") && k.EndsWith(".uasset")).Order())
         {
-            var ph = i[..^".uasset".Length]; var n = ph.Split('/')[^1];
-            if (!(provider.LoadPackageObject(ph + "." + n + "_C") is UBlueprintGeneratedClass bp)) continue;
+            var path = file[..^".uasset".Length]; var n = path.Split('/')[^1];
+            if (!(provider.LoadPackageObject(path + "." + n + "_C") is UBlueprintGeneratedClass bp)) continue;
             if (bp.ClassDefaultObject.Load() is not { } cdo) continue;
-            var cdoJObj = JObject.Parse(JsonConvert.SerializeObject(cdo));
-            var properties = cdoJObj["Properties"] as JObject;
-            properties ??= [];
+            var properties = JObject.Parse(JsonConvert.SerializeObject(cdo))["Properties"] as JObject ?? [];
             string? Str(string k) => cdo.GetOrDefault<FText?>(k)?.Text;
             var mods = new JObject();
             foreach (var prop in properties.Properties())
@@ -179,7 +177,7 @@ partial class CounselorExporter
             if (cdo.GetOrDefault<FPackageIndex?>("LoadoutIcon")?.Load<UTexture>() is { } it) icon = Texture(it);
             // Starting items drop a trailing "_C", so "Torch_C" becomes "Torch".
             var sitems = new JArray([.. cdo.GetOrDefault<FPackageIndex[]>("StartingItems", []).Select(i => i.Name).Where(n => n != null).Select(n => n.EndsWith("_C") ? n[..^2] : n)]);
-            arr[n] = new JObject {
+            perks[n] = new JObject {
                 ["Name"] = Str("PerkName") ?? n, ["Description"] = Str("Description"), ["Positive"] = Str("PositiveDescription"), ["Negative"] = Str("NegativeDescription"), ["Legendary"] = Str("LegendaryDescription"),
                 ["Icon"] = icon, ["Modifiers"] = mods,
                 ["StartingItems"] = sitems,
@@ -187,8 +185,8 @@ partial class CounselorExporter
                 ["RequiredCharacterClassToHit"] = SoftClassName(cdo, "RequiredCharacterClassToHit")
             };
         }
-        File.WriteAllText(Path.Combine(outDir, "perks.json"), arr.ToString());
-        Console.WriteLine($"perks.json: {arr.Count} perks");
+        File.WriteAllText(Path.Combine(outDir, "perks.json"), perks.ToString());
+        Console.WriteLine($"perks.json: {perks.Count} perks");
     }
 
 
@@ -198,8 +196,7 @@ partial class CounselorExporter
         if (string.IsNullOrEmpty(p.AssetPathName.Text) || p.AssetPathName.Text == "None") return null;
         // Keeps the text after the last dot without stripping "_C". For example,
         // "/Game/W/Axe.Axe_C" becomes "Axe_C".
-        var s = p.AssetPathName.Text.Split('.')[^1];
-        return s;
+        return p.AssetPathName.Text.Split('.')[^1];
     }
 
 }

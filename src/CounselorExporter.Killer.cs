@@ -47,17 +47,17 @@ partial class CounselorExporter
 			SubMesh("Hair", hair);
 		}
 
-		var weapon_class = cdo.GetOrDefault("WeaponClass", new FSoftObjectPath()).AssetPathName.Text;
-		var weapon_cls = provider.LoadPackageObject<UBlueprintGeneratedClass>(weapon_class);
+		var weapon_class_path = cdo.GetOrDefault("WeaponClass", new FSoftObjectPath()).AssetPathName.Text;
+		var weapon_cls = provider.LoadPackageObject<UBlueprintGeneratedClass>(weapon_class_path);
 		var weapon_cdo = weapon_cls.ClassDefaultObject.Load()!;
 		var socketName = weapon_cdo.GetOrDefault("HandAttachSocket", new FName()).Text;
-		var armed = mesh.Skeleton.Load<USkeleton>()!;
+		var skeleton = mesh.Skeleton.Load<USkeleton>()!;
 		var socket = (
 			mesh
 				.GetOrDefault("Sockets", Array.Empty<FPackageIndex>())!
-				.Concat(armed.GetOrDefault("Sockets", Array.Empty<FPackageIndex>())!)
+				.Concat(skeleton.GetOrDefault("Sockets", Array.Empty<FPackageIndex>())!)
 				.Select(s => s.Load())
-				.FirstOrDefault(Socket)
+				.FirstOrDefault(IsHandSocket)
 		) ?? throw new Exception($"no socket {socketName} on {mesh.Name}");
 		info.Parts.Add(new Part
 		{
@@ -137,8 +137,8 @@ partial class CounselorExporter
 		scalars["CanRun"] = (Inherited<FPackageIndex>(mesh_component, "AnimClass")?.Load<UStruct>() is { } anim_class ? ClassValue<bool?>(anim_class, "bCanRun") : null) == true ? 1f : 0f;
 
 		// Damage of the killer's own weapon
-		var wpn = ClassValue<FStructFallback>(weapon_cls, "WeaponStats");
-		scalars["WeaponDamage"] = wpn?.GetOrDefault("Damage", 0f) ?? 0f;
+		var weaponStats = ClassValue<FStructFallback>(weapon_cls, "WeaponStats");
+		scalars["WeaponDamage"] = weaponStats?.GetOrDefault("Damage", 0f) ?? 0f;
 		foreach (var (n, d) in new[]
 		{
 			("MinBlipRadius", 1000f),
@@ -283,9 +283,9 @@ partial class CounselorExporter
 			}
 		}
 		AddRagdoll(info, mesh);
-		AddBones(info, mesh, armed);
-		AddSockets(info, mesh, armed);
-		WriteAnimations(info, armed, animations, "anims/jason", keepRoot);
+		AddBones(info, mesh, skeleton);
+		AddSockets(info, mesh, skeleton);
+		WriteAnimations(info, skeleton, animations, "anims/jason", keepRoot);
 
 		// Add missing camera shake properties
 		foreach (var (shake, path) in shakeClasses)
@@ -316,7 +316,7 @@ partial class CounselorExporter
 			});
 		}
 
-		bool Socket(UObject? socket) => socket?.GetOrDefault("SocketName", new FName()).Text == socketName;
+		bool IsHandSocket(UObject? socket) => socket?.GetOrDefault("SocketName", new FName()).Text == socketName;
 
 		// The names in the class-default array property.
 		JArray Strings(string prop) => new((ClassValue<FName[]>(cls, prop) ?? []).Select(n => n.Text));

@@ -125,8 +125,8 @@ internal partial class CounselorExporter
 
     static float[] StatValue(UStruct cls, string name, float baseValue, params (int, float)[] ctorModifiers)
     {
-        // Slot 0 holds the base value and slots 1 to 7 hold modifiers 0 to 6. An index outside 0
-        // to 6 in ctorModifiers throws.
+        // Slot 0 holds the base value and slots 1 to 7 hold modifiers 0 to 6. An index above 6 in
+        // ctorModifiers throws.
         float[] modifiers = new float[8];
         modifiers[0] = baseValue;
         // Example: baseValue 100 with (2, 1.5f) gives [100, 0, 0, 1.5, 0, 0, 0, 0] before class
@@ -149,7 +149,7 @@ internal partial class CounselorExporter
         UStruct? cls = Inherited<FPackageIndex>(face, "AnimClass")?.Load<UStruct>();
         if (Inherited<FPackageIndex>(face, "SkeletalMesh")?.Load() is USkeletalMesh mesh && mesh.Owner is IPackage owner)
         {
-            List<string> props = [];
+            List<string> sequencePackages = [];
             foreach (var (prop, hash) in new[]
             {
                 ("BasePose", "DAB881C7491C1A63B21EA08DC6E2AAA0"),
@@ -162,7 +162,7 @@ internal partial class CounselorExporter
                 // UAnimGraphNode_SequencePlayer
                 if (ClassValue<FStructFallback>(cls, "AnimGraphNode_SequencePlayer_" + hash)?.GetOrDefault<FPackageIndex?>("Sequence", null, StringComparison.Ordinal)?.Load() is not UAnimSequence sequence) continue;
                 // Package names collected here are exported together after the loop.
-                props.Add(sequence.Owner.Name);
+                sequencePackages.Add(sequence.Owner.Name);
                 info.Names ??= new();
                 info.Names["Face." + prop] = sequence.Name;
                 // The base pose is not additive, so it has no type or reference pose entries.
@@ -170,12 +170,12 @@ internal partial class CounselorExporter
                 info.Names["Face." + prop + ".Type"] = sequence.GetOrDefault("AdditiveAnimType", default(FName), StringComparison.Ordinal).Text;
                 info.Names["Face." + prop + ".RefPoseType"] = sequence.GetOrDefault("RefPoseType", default(FName), StringComparison.Ordinal).Text;
                 if (sequence.GetOrDefault<FPackageIndex?>("RefPoseSeq", null, StringComparison.Ordinal)?.Load() is not UAnimSequence seq) continue;
-                props.Add(seq.Owner.Name);
+                sequencePackages.Add(seq.Owner.Name);
                 info.Names["Face." + prop + ".RefPoseSeq"] = seq.Name;
             }
 
             // Face animations are exported only when the mesh loads from a package.
-            ExportPropAnims(owner.Name, props, "faces", info.Name);
+            ExportPropAnims(owner.Name, sequencePackages, "faces", info.Name);
         }
 
         foreach (var (key, def) in new (string, float)[]
@@ -198,7 +198,6 @@ internal partial class CounselorExporter
         }) values["Face." + key] = ClassValue<float?>(cls, key) ?? def;
         // Names may not exist yet when the mesh branch was skipped.
         info.Names ??= new();
-        SortedDictionary<string, string> names = info.Names;
         foreach (var (key, def) in new[]
         {
             ( "EyelidMorphTarget", "None" ),
@@ -209,7 +208,7 @@ internal partial class CounselorExporter
             ("BlinkRightName", "Blink_R"),
             ("LeftEyeBoneName", "L_Eye"),
             ("RightEyeBoneName", "R_Eye"),
-        }) names["Face." + key] = ClassValue<FName?>(cls, key)?.Text ?? def;
+        }) info.Names["Face." + key] = ClassValue<FName?>(cls, key)?.Text ?? def;
 
         // EmotionCurve
         if (ClassValue<FPackageIndex>(cls, "EmotionCurve")?.Load() is not UObject curve) return;

@@ -74,7 +74,7 @@ internal partial class CounselorExporter
 		bool rootMotion = seq.GetOrDefault("bEnableRootMotion", false);
 		// && binds tighter than ||, so this is (rootMotion && !keepRoot) || bForceRootLock. A
 		// forced lock wins over keepRoot.
-		bool root = rootMotion && !keepRoot || seq.GetOrDefault("bForceRootLock", false);
+		bool lockRoot = rootMotion && !keepRoot || seq.GetOrDefault("bForceRootLock", false);
 		var refBase = skeleton.ReferenceSkeleton.FinalRefBonePose;
 		// write the format-v1 binary: per animated track, the bind-pose bone name
 		// + per-frame quat (+ per-frame translate only for bones whose translation
@@ -101,10 +101,10 @@ internal partial class CounselorExporter
 			// byte-count prefix.
 			w.Write((ushort)nameBytes.Length);
 			w.Write(nameBytes);
-			bool vt = skeleton.BoneTree[i] == EBoneTranslationRetargetingMode.Animation;
+			bool writeTranslation = skeleton.BoneTree[i] == EBoneTranslationRetargetingMode.Animation;
 			// The flag tells the reader what follows the name: 3 means quats then translations, 1
 			// means quats only.
-			w.Write((byte)(vt ? 3 : 1));
+			w.Write((byte)(writeTranslation ? 3 : 1));
 			var quats = new FQuat[frames];
 			var trans = new FVector[frames];
 			for (var f = 0; f < frames; f++)
@@ -115,14 +115,14 @@ internal partial class CounselorExporter
 				track.GetBoneTransform(f, frames, ref q, ref t, ref s);
 				// A locked root replaces bone 0 on every frame with its bind pose. This only
 				// happens if track 0 has keys, because keyless tracks are never written.
-				if (root && i == 0) { q = refBase[0].Rotation; t = refBase[0].Translation; }
+				if (lockRoot && i == 0) { q = refBase[0].Rotation; t = refBase[0].Translation; }
 				quats[f] = q;
 				trans[f] = t;
 			}
 			// Each quat is 16 bytes in X, Y, Z, W order. Each translation is 12 bytes in X, Y, Z
 			// order.
 			foreach (var q in quats) { w.Write(q.X); w.Write(q.Y); w.Write(q.Z); w.Write(q.W); }
-			if (vt)
+			if (writeTranslation)
 				foreach (var p in trans) { w.Write(p.X); w.Write(p.Y); w.Write(p.Z); }
 		}
 		// authored sync markers, sorted by time (Start == End for markers)

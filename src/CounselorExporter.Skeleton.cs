@@ -18,13 +18,13 @@ partial class CounselorExporter
     {
         if (!path.Contains("/Counselors/Base/Female/Animation/", StringComparison.OrdinalIgnoreCase))
             return null;
-        var f = path.LastIndexOf('/');
-        var file = path[(f + 1)..];
+        var slash = path.LastIndexOf('/');
+        var file = path[(slash + 1)..];
         var male = file.StartsWith("AM_F_", StringComparison.OrdinalIgnoreCase) ? "AM_M_" + file[5..] :
                    file.StartsWith("F_") ? "M_" + file[2..] :
                    file.StartsWith("f_") ? "m_" + file[2..] : null;
         if (male is null) return null;
-        var dir = path[..(f + 1)].Replace("/Female/", "/Male/", StringComparison.OrdinalIgnoreCase);
+        var dir = path[..(slash + 1)].Replace("/Female/", "/Male/", StringComparison.OrdinalIgnoreCase);
         // Candidates are tried in order and the first existing package wins.
         foreach (var n in new[] { male, male.ToLowerInvariant(), "M_" + file[2..], "m_" + file[2..] })
         {
@@ -45,7 +45,7 @@ partial class CounselorExporter
         foreach (var animation in animations)
         {
             var anim = animation;
-            var maleNames = new List<string>();
+            var femaleNames = new List<string>();
             var counterAnim = counterpart?.Invoke(animation);
             // The male asset replaces the female one only when both have the same non-zero number
             // of sequences, so the female names can be paired with male sequences by position.
@@ -57,7 +57,7 @@ partial class CounselorExporter
                     anim = counterAnim;
                     // The female asset's sequence names become the keys, so lookups by the female
                     // name return the male data.
-                    maleNames = names;
+                    femaleNames = names;
                     matched++;
                 }
             }
@@ -65,7 +65,7 @@ partial class CounselorExporter
             var montageCurves = MontageCurves(anim);
             var montageSections = Sections(anim);
             var blendIn = (provider.LoadPackageObject(anim + "." + anim.Split('/')[^1]) as UAnimMontage)?.GetOrDefault<FStructFallback>("BlendIn")?.GetOrDefault<float?>("BlendTime");
-            var female = 0;
+            var nameIndex = 0;
             var segments = SegmentStarts(anim);
             var si = 0;
             foreach (var seq in Sequences(anim))
@@ -73,7 +73,7 @@ partial class CounselorExporter
                 // A sequence with no recorded segment start defaults to 0.
                 var start = si < segments.Count ? segments[si] : 0f;
                 si++;
-                var name = maleNames.Count > 0 ? maleNames[female++] : seq.Name;
+                var name = femaleNames.Count > 0 ? femaleNames[nameIndex++] : seq.Name;
                 // The first writer of a name keeps its sequence data; later montages only fill
                 // fields that are still null.
                 if (info.Animations.TryGetValue(name, out var existing))
@@ -89,13 +89,13 @@ partial class CounselorExporter
                 else
                 {
                     // After a swap, the root-keeping check uses the male path.
-                    var anim2 = WriteSequence(seq, skeleton, dir, keepRoot.Contains(anim));
-                    anim2.Windows = montageWindows;
-                    anim2.MontageStart = start;
-                    anim2.Curves = montageCurves;
-                    anim2.Sections = montageSections;
-                    anim2.BlendIn = blendIn;
-                    info.Animations[name] = anim2;
+                    var written = WriteSequence(seq, skeleton, dir, keepRoot.Contains(anim));
+                    written.Windows = montageWindows;
+                    written.MontageStart = start;
+                    written.Curves = montageCurves;
+                    written.Sections = montageSections;
+                    written.BlendIn = blendIn;
+                    info.Animations[name] = written;
                 }
             }
         }

@@ -59,20 +59,20 @@ internal partial class CounselorExporter(DefaultFileProvider provider, string ou
         // becomes "/X/Y/Foo.Foo_C". The shake lookup further down uses the same rule.
         var cls = provider.LoadPackageObject<UBlueprintGeneratedClass>($"{blueprint}.{blueprint.Split('/')[^1]}_C");
         var cdo = cls.ClassDefaultObject.Load();
-        Info ins = new() { Name = blueprint.Split('/')[^1] };
+        Info info = new() { Name = blueprint.Split('/')[^1] };
         foreach (var key in new[] { "CharacterName", "CharacterTropeName" })
             if (cdo.GetOrDefault<FText>(key)?.Text is { Length: > 0 } text)
-                (ins.Names ??= [])[key] = text;
+                (info.Names ??= [])[key] = text;
 
         var mesh = Component(cdo, "Mesh");
-        var skel = mesh.GetOrDefault<FPackageIndex>("SkeletalMesh").Load<USkeletalMesh>()!;
-        queue(skel);
-        ins.Body = MeshFile(skel);
-        ins.MeshTransform = Xf(
+        var body = mesh.GetOrDefault<FPackageIndex>("SkeletalMesh").Load<USkeletalMesh>()!;
+        queue(body);
+        info.Body = MeshFile(body);
+        info.MeshTransform = Xf(
             mesh.GetOrDefault("RelativeLocation", FVector.ZeroVector),
             mesh.GetOrDefault("RelativeRotation", default(FRotator)));
         // 88 is used when the capsule doesn't set its half height.
-        ins.CapsuleHalfHeight = Component(cdo, "CapsuleComponent").GetOrDefault("CapsuleHalfHeight", 88f);
+        info.CapsuleHalfHeight = Component(cdo, "CapsuleComponent").GetOrDefault("CapsuleHalfHeight", 88f);
 
         var outfit = cdo.GetOrDefault<FPackageIndex>("DefaultCounselorOutfit").Load<UBlueprintGeneratedClass>()!.ClassDefaultObject.Load()!;
         var outfitMesh = provider.LoadPackageObject<USkeletalMesh>(outfit.GetOrDefault<FSoftObjectPath>("ClothingMesh").AssetPathName.Text);
@@ -101,7 +101,7 @@ internal partial class CounselorExporter(DefaultFileProvider provider, string ou
             if (outfitMesh.SkeletalMaterials[slotIndex].MaterialInterface?.Load() is UMaterialInterface baked && baked.Name != resolved.Name)
                 material[baked.Name] = resolved.Name;
         }
-        ins.Parts.Add(new Part { Name = "Outfit", File = MeshFile(outfitMesh), Attach = "MasterPose",
+        info.Parts.Add(new Part { Name = "Outfit", File = MeshFile(outfitMesh), Attach = "MasterPose",
             MaterialMap = material.Count > 0 ? material : null });
         var maskPath = cdo.GetOrDefault<FSoftObjectPath>("AlphaMaskApplicationMaterial").AssetPathName.Text;
         if (!string.IsNullOrEmpty(maskPath) && maskPath != "None")
@@ -110,23 +110,23 @@ internal partial class CounselorExporter(DefaultFileProvider provider, string ou
             // Only the FaceMask texture parameter is read. It is added before the outfit's own
             // skin mask, so the face mask comes first when both exist.
             if (mask.TextureParameterValues.FirstOrDefault(p => p.Name == "FaceMask")?.ParameterValue.Load<UTexture>() is { } tex)
-                ins.SkinMasks.Add(Texture(tex));
+                info.SkinMasks.Add(Texture(tex));
         }
         var skinMaskPath = outfit.GetOrDefault<FSoftObjectPath>("SkinAlphaMask").AssetPathName.Text;
         if (!string.IsNullOrEmpty(skinMaskPath) && skinMaskPath != "None")
-            ins.SkinMasks.Add(Texture(provider.LoadPackageObject<UTexture>(skinMaskPath)));
+            info.SkinMasks.Add(Texture(provider.LoadPackageObject<UTexture>(skinMaskPath)));
 
-        ins.Outfits = Outfits(cls, queue);
+        info.Outfits = Outfits(cls, queue);
 
         var face = Component(cdo, "FaceLimb");
         var faceMesh = face.GetOrDefault<FPackageIndex>("SkeletalMesh").Load<USkeletalMesh>()!;
         queue(faceMesh);
-        ins.Parts.Add(new Part { Name = "Face", File = MeshFile(faceMesh), Attach = "head" });
+        info.Parts.Add(new Part { Name = "Face", File = MeshFile(faceMesh), Attach = "head" });
 
         var hair = Component(cdo, "Hair");
         var hairMesh = hair.GetOrDefault<FPackageIndex>("SkeletalMesh").Load<USkeletalMesh>()!;
         queue(hairMesh);
-        ins.Parts.Add(new Part { Name = "Hair", File = MeshFile(hairMesh), Attach = "Face",
+        info.Parts.Add(new Part { Name = "Hair", File = MeshFile(hairMesh), Attach = "Face",
             Transform = Xf(
                 hair.GetOrDefault("RelativeLocation", FVector.ZeroVector),
                 hair.GetOrDefault("RelativeRotation", default(FRotator))) });
@@ -136,14 +136,14 @@ internal partial class CounselorExporter(DefaultFileProvider provider, string ou
             && CdoProps(hairAnim) is { } hairProps
             && hairProps.Properties().FirstOrDefault(p => p.Name.StartsWith("AnimGraphNode_AnimDynamics_"))?.Value is JObject hairNode)
         {
-            ins.HairDynamics = new JObject { ["Node"] = hairNode };
+            info.HairDynamics = new JObject { ["Node"] = hairNode };
             foreach (var key in new[] { "TargetFramerate", "MaxAlpha" })
-                if (hairProps[key] is { } value) ins.HairDynamics[key] = value;
+                if (hairProps[key] is { } value) info.HairDynamics[key] = value;
         }
 
-        var skel1 = skel.Skeleton.Load<USkeleton>()!;
+        var skeleton = body.Skeleton.Load<USkeleton>()!;
 
-        AddBones(ins, skel, skel1);
+        AddBones(info, body, skeleton);
 
         var v = new SortedDictionary<string, float>();
         foreach (var (name, fallback) in new[] { ("CrouchingNoiseMod", 1f), ("WalkingNoiseMod", 2f), ("RunningNoiseMod", 3f),
@@ -175,46 +175,46 @@ internal partial class CounselorExporter(DefaultFileProvider provider, string ou
         var rotate = ClassValue<FVector2D?>(cls, "CameraRotateScale") ?? new FVector2D(0.5f, 0.5f);
         v["CameraRotateScaleX"] = rotate.X; v["CameraRotateScaleY"] = rotate.Y;
 
-        FaceAnim(face, v, ins);
-        ins.Values = v;
+        FaceAnim(face, v, info);
+        info.Values = v;
 
-        ins.Stats = new() { ["NoiseStatMod"] = StatValue(cls, "NoiseStatMod", 1f, []) };
+        info.Stats = new() { ["NoiseStatMod"] = StatValue(cls, "NoiseStatMod", 1f, []) };
         foreach (var (name, fallback) in new[] { ("MaxBreath", 100f), ("MinHoldBreathThreshold", 50f), ("MinHoldBreathTimer", 1.5f) })
             v[name] = ClassValue<float?>(cls, name) ?? fallback;
         v["MaxSmallItems"] = ClassValue<int?>(cls, "MaxSmallItems") ?? 3;
         v["DropItemHoldTime"] = ClassValue<float?>(cls, "DropItemHoldTime") ?? 1.5f;
-        ins.Stats["BreathHoldModifier"] = StatValue(cls, "BreathHoldModifier", 10, new[] { (6, 1f) });
-        ins.Stats["BreathRechargeModifier"] = StatValue(cls, "BreathRechargeModifier", 10, new[] { (5, 1f) });
-        ins.Stats["BreathNoiseMod"] = StatValue(cls, "BreathNoiseMod", 1f, new[] { (6, 0.2f) });
-        ins.Music = MusicObject(cls);
-        if (ClassValue<FPackageIndex>(cls, "MusicObjectClass")?.Load<UStruct>() is { } mObj)
-            if (CurveValue(mObj, "ScarySoundCooldownCurve") is { } scary)
-                (ins.Curves ??= [])["ScarySoundCooldownCurve"] = scary;
+        info.Stats["BreathHoldModifier"] = StatValue(cls, "BreathHoldModifier", 10, new[] { (6, 1f) });
+        info.Stats["BreathRechargeModifier"] = StatValue(cls, "BreathRechargeModifier", 10, new[] { (5, 1f) });
+        info.Stats["BreathNoiseMod"] = StatValue(cls, "BreathNoiseMod", 1f, new[] { (6, 0.2f) });
+        info.Music = MusicObject(cls);
+        if (ClassValue<FPackageIndex>(cls, "MusicObjectClass")?.Load<UStruct>() is { } musicClass)
+            if (CurveValue(musicClass, "ScarySoundCooldownCurve") is { } scary)
+                (info.Curves ??= [])["ScarySoundCooldownCurve"] = scary;
         if (CurveValue(cls, "HUDOpacityFearCurve") is { } hud)
-            (ins.Curves ??= [])["HUDOpacityFearCurve"] = hud;
+            (info.Curves ??= [])["HUDOpacityFearCurve"] = hud;
 
-        ins.Cameras = DynamicCameras(cls);
+        info.Cameras = DynamicCameras(cls);
 
-        ins.BodyParts = BodyParts(cls, queue);
+        info.BodyParts = BodyParts(cls, queue);
 
-        ins.CameraShakes = new JObject();
+        info.CameraShakes = new JObject();
         foreach (var shakePath in new[] { "SummerCamp/Content/Cameras/CameraShakes/ED_Shake2" })
         {
             var shake = provider.LoadPackageObject<UBlueprintGeneratedClass>($"{shakePath}.{shakePath.Split('/')[^1]}_C");
             if (shake.ClassDefaultObject.Load() is { } shakeCdo)
-                ins.CameraShakes[shakePath.Split('/')[^1]] = JObject.Parse(JsonConvert.SerializeObject(shakeCdo))["Properties"] ?? new JObject();
+                info.CameraShakes[shakePath.Split('/')[^1]] = JObject.Parse(JsonConvert.SerializeObject(shakeCdo))["Properties"] ?? new JObject();
         }
 
-        ins.Sounds = VoiceOvers(cls);
-        AddSockets(ins, skel, skel1);
-        AddRagdoll(ins, skel);
+        info.Sounds = VoiceOvers(cls);
+        AddSockets(info, body, skeleton);
+        AddRagdoll(info, body);
         // A missing bIsFemale counts as female. Only an explicit false gives a male, whose
         // animations then go through MaleCounterpart.
         var female = ClassValue<bool?>(cls, "bIsFemale") != false;
-        (ins.Names ??= [])["Gender"] = female ? "Female" : "Male";
+        (info.Names ??= [])["Gender"] = female ? "Female" : "Male";
         // Distinct drops an animation that is listed by more than one of the three sources.
-        WriteAnimations(ins, skel1, animations.Concat(MenuPoses()).Concat(EmoteMontages()).Distinct(), "anims", keepRoot,
+        WriteAnimations(info, skeleton, animations.Concat(MenuPoses()).Concat(EmoteMontages()).Distinct(), "anims", keepRoot,
             female ? null : MaleCounterpart);
-        Save(ins, "counselors");
+        Save(info, "counselors");
     }
 }
