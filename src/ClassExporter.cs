@@ -21,8 +21,8 @@ using Newtonsoft.Json.Linq;
 /// </summary>
 class ClassExporter
 {
-    private Action<UObject> es;
-    private Func<UObject, string?> et;
+    private Action<UObject> queueMesh;
+    private Func<UObject, string?> meshFile;
 
     public readonly SortedDictionary<string, JObject> Classes = new(StringComparer.OrdinalIgnoreCase);
     private readonly Queue<UObject> pending = new();
@@ -34,8 +34,8 @@ class ClassExporter
 
     public ClassExporter(DefaultFileProvider provider, Action<UObject> queueMesh, Func<UObject, string?> meshFile)
     {
-        es = queueMesh;
-        et = meshFile;
+        this.queueMesh = queueMesh;
+        this.meshFile = meshFile;
     }
 
     public void Add(UObject? cls)
@@ -124,7 +124,7 @@ class ClassExporter
               "LightDestructionOutsideMesh", "MediumDestructionOutsideMesh", "HeavyDestructionOutsideMesh" })
                     if (cdo is not null && Load(cdo.GetOrDefault<FPackageIndex?>(key)) is USkeletalMesh dm)
                     {
-                        es(dm); props[key + "File"] = et(dm);
+                        queueMesh(dm); props[key + "File"] = meshFile(dm);
                     }
         }
 
@@ -134,8 +134,7 @@ class ClassExporter
             return o;   // native classes: props only
 
         // Component tree
-        var comps = Components(cls, chain);
-        o["Components"] = comps;
+        o["Components"] = Components(cls, chain);
         return o;
     }
 
@@ -184,15 +183,15 @@ class ClassExporter
         foreach (var bp in chain.OfType<UBlueprintGeneratedClass>())
         {
             if (Load(bp.SimpleConstructionScript) is not UObject scs) continue;
-            var order0 = scs.GetOrDefault<FPackageIndex[]>("RootNodes", []).ToList();
+            var rootNodes = scs.GetOrDefault<FPackageIndex[]>("RootNodes", []).ToList();
             // DefaultSceneRootNode is appended after RootNodes. The visited set keeps it from
             // being walked twice if RootNodes already holds it.
             if (scs.GetOrDefault<FPackageIndex?>("DefaultSceneRootNode") is { } dsr && !dsr.IsNull)
-                order0.Add(dsr);
+                rootNodes.Add(dsr);
             // Keyed by node name and reset per blueprint. It stops cycles and shared child nodes
             // from being emitted twice.
             var visited = new HashSet<string>();
-            foreach (var idx in order0)
+            foreach (var idx in rootNodes)
                 Walk(idx, null);
 
             void Walk(FPackageIndex idx, string? parent)
@@ -270,14 +269,14 @@ class ClassExporter
                 var sm = Load(t.GetOrDefault<FPackageIndex?>("StaticMesh")) as UStaticMesh;
                 if (sm is not null)
                 {
-                    es(sm);
-                    o["Mesh"] = et(sm);
+                    queueMesh(sm);
+                    o["Mesh"] = meshFile(sm);
                 }
                 // Unresolved entries stay as nulls, keeping positions aligned with material slots.
                 o["Materials"] = new JArray(t.GetOrDefault<FPackageIndex[]>("OverrideMaterials", [])
                     .Select(m => m?.ResolvedObject?.GetPathName(true)));
                 if (sm is not null)
-                    if (MeshMaterials.OverrideMap(sm, t.GetOrDefault<FPackageIndex[]>("OverrideMaterials", []), es) is { } ovm)
+                    if (MeshMaterials.OverrideMap(sm, t.GetOrDefault<FPackageIndex[]>("OverrideMaterials", []), queueMesh) is { } ovm)
                         o["MaterialMap"] = JObject.FromObject(ovm);   // name -> resolved material path
                 // bVisible defaults to true when the export omits it.
                 o["Hidden"] = t.GetOrDefault<bool>("bHiddenInGame") || !t.GetOrDefault("bVisible", true);
@@ -292,8 +291,8 @@ class ClassExporter
             case UObject when type == "DestructibleComponent":
                 if (Load(t.GetOrDefault<FPackageIndex?>("SkeletalMesh")) is USkeletalMesh skm)
                 {
-                    es(skm);
-                    o["Mesh"] = et(skm);
+                    queueMesh(skm);
+                    o["Mesh"] = meshFile(skm);
                 }
                 if (Load(t.GetOrDefault<FPackageIndex?>("SkeletalMesh")) is USkeletalMesh skmAttach)
                 {
@@ -371,7 +370,7 @@ class ClassExporter
     static JObject? RootBody(USkeletalMesh mesh)
     {
         if (mesh.GetOrDefault<FPackageIndex?>("PhysicsAsset")?.Load() is not UObject pa) return null;
-        string bone = ((USkinnedAsset)mesh).ReferenceSkeleton.FinalRefBoneInfo.FirstOrDefault().Name.Text;
+        string bone = mesh.ReferenceSkeleton.FinalRefBoneInfo.FirstOrDefault().Name.Text;
         foreach (var b in pa.GetOrDefault<FPackageIndex[]>("SkeletalBodySetups", [])
             .Select(x => x?.Load()).OfType<UObject>())
         {
@@ -382,7 +381,7 @@ class ClassExporter
             // A matching body with no box returns null; later bodies are not tried.
             if (first is null) return null;
             var center = first.GetOrDefault("Center", FVector.ZeroVector);
-            var rot = first.GetOrDefault("Rotation", new FRotator(0f, 0f, 0f));
+            var rot = first.GetOrDefault("Rotation", FRotator.ZeroRotator);
             return new JObject
             {
                 ["Center"] = new JArray(center.X, center.Y, center.Z),

@@ -33,7 +33,7 @@ internal static class Collision
         return m is { Success: true } ? int.Parse(m.Groups[1].Value) : 0;
     }
 
-    /// <summary>The physical material a material or one of its parents sets, at most 8 levels up.</summary>
+    /// <summary>The physical material a material or one of its parents sets, at most 8 materials deep.</summary>
     public static UObject? MaterialPhysMat(UObject? material)
     {
         // The depth cap bounds the walk up Parent links, even if they loop.
@@ -181,7 +181,7 @@ internal static class Collision
             ComplexAsSimple = body.GetOrDefault<string?>("CollisionTraceFlag")
                                   ?.EndsWith("UseComplexAsSimple") ?? false,
             // The body's own physical material, else the one the first material sets.
-            Surface = SurfaceOf(body.GetOrDefault<FPackageIndex?>("PhysMaterial")?.Load() as UObject
+            Surface = SurfaceOf(body.GetOrDefault<FPackageIndex?>("PhysMaterial")?.Load()
                       ?? MaterialPhysMat(mesh.StaticMaterials?.FirstOrDefault()?.MaterialInterface?.Load())),
         };
         if (body.AggGeom is { } agg)

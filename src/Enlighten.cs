@@ -194,23 +194,23 @@ internal static class Enlighten
         public int O = o;
         public uint U32() { var v = BitConverter.ToUInt32(b, O); O += 4; return v; }
         public int I32() { var v = BitConverter.ToInt32(b, O); O += 4; return v; }
-        public void F6() => O += 24;
+        public void SkipSixValues() => O += 24;
         public byte[] Bytes(int n) { var v = b[O..(O + n)]; O += n; return v; }
-        public void FString() { var n = I32(); O += n < 0 ? -2 * n : n; }
+        public void SkipFString() { var n = I32(); O += n < 0 ? -2 * n : n; }
     }
 
-    static List<byte[]> Record(Reader r, int v)
+    static List<byte[]> Record(Reader r, int version)
     {
-        var t = r.U32();
+        var type = r.U32();
         // Only types 0–2 are known. Any other stops reading and reports the offset of the type.
-        if (t > 2) throw new InvalidDataException($"record type {t} at {r.O - 4}");
-        r.FString();
-        r.F6();
+        if (type > 2) throw new InvalidDataException($"record type {type} at {r.O - 4}");
+        r.SkipFString();
+        r.SkipSixValues();
         r.U32(); r.U32();
-        if (v > 23) r.U32();
-        if (v > 29) r.U32();
+        if (version > 23) r.U32();
+        if (version > 29) r.U32();
         var kept = new List<byte[]>();
-        if (t == 1)
+        if (type == 1)
         {
             r.U32();
             var count = r.U32();
@@ -221,24 +221,24 @@ internal static class Enlighten
                 // a null slot so the list stays aligned with the count.
                 if (r.U32() != 0) box = r.Bytes((int)r.U32() * (int)r.U32());
                 r.I32();
-                if (v > 26) r.F6();
+                if (version > 26) r.SkipSixValues();
                 kept.Add(box);
             }
         }
-        else if (t == 2)
+        else if (type == 2)
         {
-            r.F6();
+            r.SkipSixValues();
             // Versions 21–24 are rejected rather than read with the wrong layout.
-            if (v > 20 && v < 25) throw new InvalidDataException("version with an extra array");
+            if (version > 20 && version < 25) throw new InvalidDataException("version with an extra array");
             // Versions 21–30 carry 4 more bytes after the six values.
-            if (v > 20 && v < 31) r.O += 4;
+            if (version > 20 && version < 31) r.O += 4;
         }
         return kept;
     }
 
     // ── Which primitive each component is, and the atlas's records ────────
 
-    static (Dictionary<string, string> SystemGuidByPath,
+    static (Dictionary<string, string> EnlightenIdByPath,
         List<string> ResourceIds, List<List<byte[]>> Records)?
         Resolve(Package p)
     {
@@ -287,10 +287,10 @@ internal static class Enlighten
         // A tail of 8 bytes or fewer holds no records, and records stays empty.
         if (verbatim.Length > 8)
         {
-            var r2 = new Reader(verbatim, 4);
+            var reader = new Reader(verbatim, 4);
             // Records start 4 bytes into the tail, and one is read per primitive id, in order, so
             // records[i] belongs to ids[i]. The version is fixed at 30.
-            for (int i = 0; i < ids.Count; i++) records.Add(Record(r2, 30));
+            for (int i = 0; i < ids.Count; i++) records.Add(Record(reader, 30));
         }
         return (guidByPath, ids, records);
     }
@@ -299,13 +299,13 @@ internal static class Enlighten
 
     static Dictionary<string, List<(float[] Position, byte[] Buffer)>> Collection(Package p)
     {
-        var cells = new Dictionary<string, List<(float[], byte[])>>();
+        var buffersByMesh = new Dictionary<string, List<(float[], byte[])>>();
         var coll = p.Exports.FirstOrDefault(x => x.Cls == "EnlightenUVBufferCollection");
-        if (coll == null) return cells;
+        if (coll == null) return buffersByMesh;
         var data = p.Data(coll);
         var (_, body) = p.Tags(data);
         var verbatim = data[body..];
-        if (verbatim.Length <= 8) return cells;
+        if (verbatim.Length <= 8) return buffersByMesh;
         int o = 8;
         var count = U32(verbatim, 4);
         for (int i = 0; i < count; i++)
@@ -325,12 +325,12 @@ internal static class Enlighten
             // keyed by that import's name so placements can find them by mesh.
             if (ownerMust == 0 && owner < 0 && -owner <= p.Imports.Count)
             {
-                var package = p.Ref(owner);
-                if (!cells.TryGetValue(package, out var list)) cells[package] = list = new();
+                var mesh = p.Ref(owner);
+                if (!buffersByMesh.TryGetValue(mesh, out var list)) buffersByMesh[mesh] = list = new();
                 list.Add((position, buffer));
             }
         }
-        return cells;
+        return buffersByMesh;
     }
 
     // ── The terrain's 'geiw' and 'gerd' blocks ────────────────────────────
@@ -339,7 +339,7 @@ internal static class Enlighten
     static List<double[]> GeiwClusters(byte[] g)
     {
         var clusterCount = I32(g, 40); var faceOff = I32(g, 48); var boxOff = I32(g, 52); var vertOff = I32(g, 64);
-        var vertAccum = 0;
+        var quadIndex = 0;
         var result = new List<double[]>();
         for (int ci = 0; ci < clusterCount; ci++)
         {
@@ -348,22 +348,22 @@ internal static class Enlighten
             // Each cluster's quad count is a single byte, so a cluster has at most 255 quads.
             var n = g[vertOff + 16 + ci];
             var sum = new double[3];
-            var faceCount = 0;
+            var cornerCount = 0;
             for (int k = 0; k < n; k++)
             {
                 // Quads are 16 bytes each and laid out back to back across clusters. The running
                 // count therefore carries over from one cluster to the next.
-                var qb = faceOff + 16 * vertAccum; vertAccum++;
+                var qb = faceOff + 16 * quadIndex; quadIndex++;
                 for (int t = 0; t < 4; t++)
                 {
                     for (int a = 0; a < 3; a++)
                         sum[a] += mn[a] + (mx[a] - mn[a]) * g[qb + 4 * t + a] / 255.0;
-                    faceCount++;
+                    cornerCount++;
                 }
             }
             // A cluster with no quads gets null, which Land skips.
-            result.Add(faceCount > 0
-                ? sum.Select(x => x / faceCount).ToArray()
+            result.Add(cornerCount > 0
+                ? sum.Select(x => x / cornerCount).ToArray()
                 : null);
         }
         return result;
@@ -372,20 +372,20 @@ internal static class Enlighten
     // 'gerd': per cluster, its 8-byte references — two u16 texel coordinates and an f32 weight.
     static List<List<(int A, int B, double W)>> GerdClusters(byte[] b)
     {
-        var off = (int)U32(b, 8);
+        var clusterCount = (int)U32(b, 8);
         // References begin after the u16 counts, rounded up to a multiple of 8. With 3 clusters,
         // 32 + 6 = 38 becomes 40.
-        var vertsOff = (32 + 2 * off + 7) & ~7;
+        var refOff = (32 + 2 * clusterCount + 7) & ~7;
         var result = new List<List<(int, int, double)>>();
-        for (int ci = 0; ci < off; ci++)
+        for (int ci = 0; ci < clusterCount; ci++)
         {
             var n = BitConverter.ToUInt16(b, 32 + 2 * ci);
             var refs = new List<(int, int, double)>();
             for (int k = 0; k < n; k++)
             {
-                refs.Add((BitConverter.ToUInt16(b, vertsOff), BitConverter.ToUInt16(b, vertsOff + 2), BitConverter.ToSingle(b, vertsOff + 4)));
+                refs.Add((BitConverter.ToUInt16(b, refOff), BitConverter.ToUInt16(b, refOff + 2), BitConverter.ToSingle(b, refOff + 4)));
                 // References run back to back across clusters, in cluster order.
-                vertsOff += 8;
+                refOff += 8;
             }
             result.Add(refs);
         }
@@ -461,22 +461,22 @@ internal static class Enlighten
             var geiwP = Path.Combine(dir, $"{Terrain}.{name}.geiw.bin");
             var gerdP = Path.Combine(dir, $"{Terrain}.{name}.gerd.bin");
             if (!File.Exists(geiwP) || !File.Exists(gerdP)) continue;
-            var spans = GeiwClusters(File.ReadAllBytes(geiwP));
+            var centres = GeiwClusters(File.ReadAllBytes(geiwP));
             var refs = GerdClusters(File.ReadAllBytes(gerdP));
             // Group every cluster, by its centre, into the cell it falls in and fit each cell on its own.
             var byCell = new SortedDictionary<(int, int), (List<double[]> XY, List<double[]> UV)>();
-            for (int ci = 0; ci < Math.Min(spans.Count, refs.Count); ci++)
+            for (int ci = 0; ci < Math.Min(centres.Count, refs.Count); ci++)
             {
-                if (spans[ci] is not { } box || refs[ci].Count == 0) continue;
+                if (centres[ci] is not { } centre || refs[ci].Count == 0) continue;
                 var tw = refs[ci].Sum(x => x.W);
                 // The UV centre is the weight-averaged texel centre, hence the +0.5.
                 var ux = refs[ci].Sum(x => (x.A + 0.5) * x.W) / tw;
                 var uy = refs[ci].Sum(x => (x.B + 0.5) * x.W) / tw;
                 // Cells are keyed by the cluster centre's x and y. For x = 0: (0 + 18900) / 6300 =
                 // 3.
-                var key = ((int)Math.Floor((box[0] - Origin) / Cell), (int)Math.Floor((box[1] - Origin) / Cell));
+                var key = ((int)Math.Floor((centre[0] - Origin) / Cell), (int)Math.Floor((centre[1] - Origin) / Cell));
                 if (!byCell.TryGetValue(key, out var l)) byCell[key] = l = ([], []);
-                l.XY.Add([box[0], box[1], 1]);
+                l.XY.Add([centre[0], centre[1], 1]);
                 l.UV.Add([ux, uy]);
             }
             // Only the system's first allocation supplies the base.
@@ -656,17 +656,17 @@ internal static class Enlighten
     {
         // With no records, no prims file is written at all.
         if (records.Count == 0) return;
-        var by = new Dictionary<string, int>();
+        var indexById = new Dictionary<string, int>();
         // If an id repeats, its last index wins.
-        for (int i = 0; i < ids.Count; i++) by[ids[i]] = i;
-        var resolved = new List<(string Package, byte[] Bytes)>();
-        foreach (var (package, primitive) in eid)
+        for (int i = 0; i < ids.Count; i++) indexById[ids[i]] = i;
+        var resolved = new List<(string Component, byte[] Bytes)>();
+        foreach (var (component, primitive) in eid)
         {
-            if (!by.TryGetValue(primitive, out var i)) continue;
+            if (!indexById.TryGetValue(primitive, out var i)) continue;
             if (records[i] is not { Count: >= 1 } r) continue;
             // Only the first box of a component's record is used.
             var bytes = r[0];
-            if (bytes is { Length: > 0 }) resolved.Add((package, bytes));
+            if (bytes is { Length: > 0 }) resolved.Add((component, bytes));
         }
         var atlas = index["atlases"][pk] as JObject;
         var systemByPrimitive = new Dictionary<string, JToken>();
@@ -676,7 +676,7 @@ internal static class Enlighten
             foreach (var pid in s["primitives"])
                 systemByPrimitive[pid.ToString()] = s;
         }
-        var meshCells = Collection(p);
+        var buffersByMesh = Collection(p);
 
         var meshOf = new Dictionary<string, string>();
         foreach (var pl in pls) meshOf[Last(pl)] = (pl["Mesh"]?.ToString() ?? "").Split('.')[^1];
@@ -689,40 +689,40 @@ internal static class Enlighten
                 : new double[] { 1, 1, 1 };
             scaleBy[comp] = sc;
         }
-        var primsOnMeshBuffer = new HashSet<string>(
-            resolved.Select(r => r.Package));
+        var withOwnRecord = new HashSet<string>(
+            resolved.Select(r => r.Component));
         int meshUVCount = 0;
-        foreach (var (package, primitive) in eid)
+        foreach (var (component, primitive) in eid)
         {
             // Components that already have their own record get no mesh UVs.
-            if (primsOnMeshBuffer.Contains(package)) continue;
+            if (withOwnRecord.Contains(component)) continue;
             if (!systemByPrimitive.TryGetValue(primitive, out var s)) continue;
             if (atlas == null || !atlas.HasValues) continue;
-            if (!meshOf.TryGetValue(package, out var meshName)) continue;
-            if (!meshCells.TryGetValue(meshName, out var cand) || cand.Count == 0) continue;
-            var sc = scaleBy.GetValueOrDefault(package, new double[] { 1, 1, 1 });
+            if (!meshOf.TryGetValue(component, out var meshName)) continue;
+            if (!buffersByMesh.TryGetValue(meshName, out var cand) || cand.Count == 0) continue;
+            var sc = scaleBy.GetValueOrDefault(component, new double[] { 1, 1, 1 });
             // Of a mesh's buffers, the one whose stored vector is nearest the component's scale is
             // taken.
             var (_, buffer) = cand.MinBy(e => Enumerable.Range(0, 3).Sum(a => Math.Pow(e.Position[a] - sc[a], 2)));
             var alloc = s["atlas"][0];
-            double abX = (double)alloc["AtlasBaseX"], aby = (double)alloc["AtlasBaseY"];
-            double aw = (double)alloc["Width"], ah = (double)alloc["Height"];
-            double awX = (double)atlas["width"], ahx = (double)atlas["height"];
+            double baseX = (double)alloc["AtlasBaseX"], baseY = (double)alloc["AtlasBaseY"];
+            double allocW = (double)alloc["Width"], allocH = (double)alloc["Height"];
+            double atlasW = (double)atlas["width"], atlasH = (double)atlas["height"];
             // The buffer is read as 4-byte u/v pairs, and trailing bytes are dropped.
-            var reKit = new byte[buffer.Length / 4 * 4];
+            var remapped = new byte[buffer.Length / 4 * 4];
             for (int i = 0; i + 4 <= buffer.Length; i += 4)
             {
                 var u = BitConverter.ToUInt16(buffer, i);
                 var v = BitConverter.ToUInt16(buffer, i + 2);
                 // 32768 spans the allocation's full width. With base 256, width 128, u 16384 and
                 // atlas 1024: 320 / 1024 = 0.3125, written as 20480.
-                var ou = (abX + u / 32768.0 * aw) / awX;
-                var ov = (aby + v / 32768.0 * ah) / ahx;
+                var ou = (baseX + u / 32768.0 * allocW) / atlasW;
+                var ov = (baseY + v / 32768.0 * allocH) / atlasH;
                 // Clamped so values above 1 don't wrap past 65535.
-                BitConverter.TryWriteBytes(reKit.AsSpan(i), (ushort)Math.Min(65535, Math.Round(ou * 65535)));
-                BitConverter.TryWriteBytes(reKit.AsSpan(i + 2), (ushort)Math.Min(65535, Math.Round(ov * 65535)));
+                BitConverter.TryWriteBytes(remapped.AsSpan(i), (ushort)Math.Min(65535, Math.Round(ou * 65535)));
+                BitConverter.TryWriteBytes(remapped.AsSpan(i + 2), (ushort)Math.Min(65535, Math.Round(ov * 65535)));
             }
-            resolved.Add((package, reKit));
+            resolved.Add((component, remapped));
             meshUVCount++;
         }
 
@@ -730,9 +730,9 @@ internal static class Enlighten
         // Layout: a u32 count, then per entry a u16 name length, the UTF-8 name, a u32 count of
         // 4-byte entries, and the bytes.
         f.Write((uint)resolved.Count);
-        foreach (var (package, bytes) in resolved)
+        foreach (var (component, bytes) in resolved)
         {
-            var text = System.Text.Encoding.UTF8.GetBytes(package);
+            var text = System.Text.Encoding.UTF8.GetBytes(component);
             f.Write((ushort)text.Length);
             f.Write(text);
             f.Write((uint)(bytes.Length / 4));
@@ -744,28 +744,28 @@ internal static class Enlighten
     /// <summary>Per instanced component: the UV scale-bias its atlas baked for each of its instances.</summary>
     static void Instances(string dir, string pk, Dictionary<string, string> eid, List<JToken> pls, JObject index)
     {
-        var by = new Dictionary<string, JArray>();
+        var biasByPrimitive = new Dictionary<string, JArray>();
         foreach (var it in index["atlases"][pk]?["instanced"] as JArray ?? new JArray())
-            by[it["primitive"].ToString()] = (JArray)it["uv_scale_bias"];
+            biasByPrimitive[it["primitive"].ToString()] = (JArray)it["uv_scale_bias"];
         // With no baked instances or no placements, no inst file is written.
-        if (by.Count == 0 || pls.Count == 0) return;
-        var resolved = new List<(string Package, JArray Bias)>();
-        var outOfRange = 0;
-        var withCount = 0;
+        if (biasByPrimitive.Count == 0 || pls.Count == 0) return;
+        var resolved = new List<(string Component, JArray Bias)>();
+        var notInAtlas = 0;
+        var countMismatch = 0;
         foreach (var pl in pls)
         {
             var comp = Last(pl);
-            if (!eid.TryGetValue(comp, out var pid) || !by.TryGetValue(pid, out var bias)) { outOfRange++; continue; }
+            if (!eid.TryGetValue(comp, out var pid) || !biasByPrimitive.TryGetValue(pid, out var bias)) { notInAtlas++; continue; }
             // Biases pair with instances by position, so a component whose instance count differs
             // is counted and left out.
-            if (bias.Count != ((JArray)pl["Instances"]).Count) { withCount++; continue; }
+            if (bias.Count != ((JArray)pl["Instances"]).Count) { countMismatch++; continue; }
             resolved.Add((comp, bias));
         }
         using var f = new BinaryWriter(File.Create(Path.Combine(dir, $"{pk}.inst.bin")));
         f.Write((uint)resolved.Count);
-        foreach (var (pk2, bias) in resolved)
+        foreach (var (comp, bias) in resolved)
         {
-            var b = System.Text.Encoding.UTF8.GetBytes(pk2);
+            var b = System.Text.Encoding.UTF8.GetBytes(comp);
             f.Write((ushort)b.Length);
             f.Write(b);
             // Per entry: the name, a u32 count, then each bias's four values as f32.
@@ -774,7 +774,7 @@ internal static class Enlighten
                 foreach (var x in value) f.Write((float)(double)x);
         }
         Console.WriteLine($"enlighten: {pk} {resolved.Count} instanced components with their instances' UVs; " +
-            $"{outOfRange} not in the atlas, {withCount} with other instance counts");
+            $"{notInAtlas} not in the atlas, {countMismatch} with other instance counts");
     }
 
     static byte[] Block(byte[] native, byte[] magic, int prefix = 0, byte[] through = null)
@@ -783,15 +783,15 @@ internal static class Enlighten
         if (o < 0) return null;
         var from = o - prefix;
         var ends = new List<int>();
-        foreach (var (m, next) in new[] { (GESG, 37u), (GERD, 2u), (GEDG, 12u), (GEVS, 5u) })
+        foreach (var (m, expected) in new[] { (GESG, 37u), (GERD, 2u), (GEDG, 12u), (GEVS, 5u) })
             if (through is null || !m.SequenceEqual(through))
             {
                 int i = Find(native, m, o + 4);
-                while (i >= 0 && U32(native, i + 4) != next) i = Find(native, m, i + 4);
+                while (i >= 0 && U32(native, i + 4) != expected) i = Find(native, m, i + 4);
                 if (i > o) ends.Add(i);
             }
-        var mesh = FindGeiw(native, o + 4);   // the next mesh's geiw begins 32 bytes before it
-        if (mesh > o) ends.Add(mesh - 32);
+        var nextGeiw = FindGeiw(native, o + 4);   // the next mesh's geiw begins 32 bytes before it
+        if (nextGeiw > o) ends.Add(nextGeiw - 32);
         // The block ends at the nearest following start, or at the end of the tail if there is
         // none.
         return native[from..(ends.Count > 0 ? ends.Min() : native.Length)];
