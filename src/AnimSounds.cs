@@ -30,18 +30,18 @@ static class AnimSounds
             List<(float Start, float End, string Mesh, string Socket, bool HideBody)> spawns = [];
             foreach (FStructFallback notify in montage.GetOrDefault("Notifies", Array.Empty<FStructFallback>()))
             {
-                UObject? kind = notify.GetOrDefault<FPackageIndex?>("NotifyStateClass")?.Load();
-                if (kind?.ExportType != "SCPropSpawnerNotifyState")
+                UObject? state = notify.GetOrDefault<FPackageIndex?>("NotifyStateClass")?.Load();
+                if (state?.ExportType != "SCPropSpawnerNotifyState")
                     continue;
-                USkeletalMesh? mesh = kind.GetOrDefault<FPackageIndex?>("SkeletalPropMesh")?.Load() as USkeletalMesh;
+                USkeletalMesh? mesh = state.GetOrDefault<FPackageIndex?>("SkeletalPropMesh")?.Load() as USkeletalMesh;
                 if (mesh != null)
                     queue(mesh);
                 float start = notify.GetOrDefault<float>("LinkValue");
                 // A spawn whose mesh did not load is still recorded, with an empty mesh path.
                 // Hiding the equipped item defaults to true when the property is absent.
                 spawns.Add((start, start + notify.GetOrDefault<float>("Duration"),
-                    mesh == null ? "" : meshPath(mesh), kind.GetOrDefault<FName>("SocketName").Text,
-                    kind.GetOrDefault<bool>("bHideEquippedItem", true)));
+                    mesh == null ? "" : meshPath(mesh), state.GetOrDefault<FName>("SocketName").Text,
+                    state.GetOrDefault<bool>("bHideEquippedItem", true)));
             }
             // Montages without prop spawns are dropped before their segments are walked.
             if (spawns.Count == 0)
@@ -102,10 +102,10 @@ static class AnimSounds
             List<(float Start, float End, JObject Value)> effects = [];
             foreach (FStructFallback notify in montage.GetOrDefault("Notifies", Array.Empty<FStructFallback>()))
             {
-                UObject? kind = notify.GetOrDefault<FPackageIndex?>("NotifyStateClass")?.Load();
-                if (kind?.ExportType != "SCPostProcessBlendableNotify")
+                UObject? state = notify.GetOrDefault<FPackageIndex?>("NotifyStateClass")?.Load();
+                if (state?.ExportType != "SCPostProcessBlendableNotify")
                     continue;
-                UObject? material = kind.GetOrDefault<FPackageIndex?>("MaterialInstance")?.Load();
+                UObject? material = state.GetOrDefault<FPackageIndex?>("MaterialInstance")?.Load();
                 if (material == null)
                     continue;
                 float start = notify.GetOrDefault<float>("LinkValue");
@@ -132,7 +132,7 @@ static class AnimSounds
                 }
                 // Overrides run after the defaults, so an override replaces a default texture that
                 // has the same parameter name.
-                foreach (FStructFallback entry in kind.GetOrDefault("OverrideTextures", Array.Empty<FStructFallback>()))
+                foreach (FStructFallback entry in state.GetOrDefault("OverrideTextures", Array.Empty<FStructFallback>()))
                 {
                     UObject? tex = entry.GetOrDefault<FPackageIndex?>("Texture")?.Load();
                     if (tex == null)
@@ -141,7 +141,7 @@ static class AnimSounds
                     textures[entry.GetOrDefault<FName>("ParameterName").Text] = texturePath(tex);
                 }
                 // Each hook is written as [parameter, use blend-in, use blend-out].
-                JArray hooks = new(kind.GetOrDefault("IntensityHooks", Array.Empty<FStructFallback>()).Select(h => new JArray(
+                JArray hooks = new(state.GetOrDefault("IntensityHooks", Array.Empty<FStructFallback>()).Select(h => new JArray(
                     h.GetOrDefault<FName>("ParameterName").Text,
                     h.GetOrDefault<bool>("UseBlendIn"),
                     h.GetOrDefault<bool>("UseBlendOut"))));
@@ -152,11 +152,11 @@ static class AnimSounds
                     ["Material"] = material.Name,
                     ["Textures"] = textures,
                     ["Scalars"] = scalars,
-                    ["BlendIn"] = kind.GetOrDefault<float>("BlendInTime", 0.25f),
-                    ["BlendOut"] = kind.GetOrDefault<float>("BlendOutTime", 0.25f),
-                    ["Min"] = kind.GetOrDefault<float>("MinIntensity", 0f),
-                    ["Max"] = kind.GetOrDefault<float>("MaxIntensity", 1f),
-                    ["ForAll"] = kind.GetOrDefault<bool>("PlayForAllClients"),
+                    ["BlendIn"] = state.GetOrDefault<float>("BlendInTime", 0.25f),
+                    ["BlendOut"] = state.GetOrDefault<float>("BlendOutTime", 0.25f),
+                    ["Min"] = state.GetOrDefault<float>("MinIntensity", 0f),
+                    ["Max"] = state.GetOrDefault<float>("MaxIntensity", 1f),
+                    ["ForAll"] = state.GetOrDefault<bool>("PlayForAllClients"),
                     ["Hooks"] = hooks,
                 }));
             }
@@ -210,8 +210,8 @@ static class AnimSounds
         Dictionary<string, List<(float Start, string Cue)>> bySegment = new(StringComparer.OrdinalIgnoreCase);
         // Segments are matched by name without the `AM_` and gender prefixes, and again without a
         // trailing two-digit number; the first montage to claim a name keeps it.
-        foreach (string seq in provider.Files.Keys.Where(k => k.EndsWith(".uasset") && k.Split('/')[^1].StartsWith("AM_", StringComparison.OrdinalIgnoreCase)).Order())
-            if (Load(provider, $"/Game/{seq["SummerCamp/Content/".Length..^".uasset".Length]}") is UAnimMontage montage)
+        foreach (string file in provider.Files.Keys.Where(k => k.EndsWith(".uasset") && k.Split('/')[^1].StartsWith("AM_", StringComparison.OrdinalIgnoreCase)).Order())
+            if (Load(provider, $"/Game/{file["SummerCamp/Content/".Length..^".uasset".Length]}") is UAnimMontage montage)
                 foreach ((string segment, List<(float, string)> marks) in BySegment(montage))
                     if (marks.Count > 0)
                     {
@@ -224,9 +224,9 @@ static class AnimSounds
         JObject json = new();
         List<string> cues = [];
         // Setting this variable prints every collected segment whose name contains its value.
-        string? q = Environment.GetEnvironmentVariable("F13_ANIM_SOUNDS_DEBUG");
-        if (q != null)
-            foreach (string k in bySegment.Keys.Where(k => k.Contains(q)))
+        string? debugFilter = Environment.GetEnvironmentVariable("F13_ANIM_SOUNDS_DEBUG");
+        if (debugFilter != null)
+            foreach (string k in bySegment.Keys.Where(k => k.Contains(debugFilter)))
                 Console.WriteLine($"segment {k}: {string.Join(", ", bySegment[k])}");
         void Take(string name, List<(float Time, string Cue)> found)
         {
@@ -263,8 +263,7 @@ static class AnimSounds
             // A sequence's own cues are joined by the cues montages place on a segment of the same
             // bare name. If none match, the name without its trailing number is tried.
             List<(float, string)> own = Sounds(obj).ToList();
-            string bare = Bare(obj.Name);
-            if (bySegment.TryGetValue(bare, out List<(float, string)>? siblings) || bySegment.TryGetValue(Unnumbered(obj.Name), out siblings))
+            if (bySegment.TryGetValue(Bare(obj.Name), out List<(float, string)>? siblings) || bySegment.TryGetValue(Unnumbered(obj.Name), out siblings))
                 own.AddRange(siblings);
             Take(obj.Name, own);
         }
@@ -370,11 +369,11 @@ static class AnimSounds
                 // is neither empty nor "None".
                 if (tex == null && notify.GetOrDefault<FSoftObjectPath?>(mask) is { AssetPathName.Text: { Length: > 0 } and not "None" } soft && soft.TryLoad(out UObject? softTex))
                     tex = softTex;
-                string? rid = null;
+                string? maskPath = null;
                 if (tex != null)
                 {
                     queue(tex);
-                    rid = texturePath(tex);
+                    maskPath = texturePath(tex);
                 }
                 // Notify kinds outside these three give null and are dropped.
                 JObject? value = notify.ExportType switch
@@ -383,7 +382,7 @@ static class AnimSounds
                     {
                         ["Kind"] = "Blood",
                         ["Limb"] = notify.GetOrDefault<FName>("Limb").Text,
-                        ["Mask"] = rid,
+                        ["Mask"] = maskPath,
                         ["Parameter"] = notify.GetOrDefault<FName>("TextureParameter").Text,
                         ["Elements"] = new JArray(notify.GetOrDefault("MaterialElementIndices", Array.Empty<int>())),
                     },
@@ -392,7 +391,7 @@ static class AnimSounds
                         ["Kind"] = "Detach",
                         ["Limb"] = notify.GetOrDefault<FName>("LimbToDetach").Text,
                         ["Impulse"] = notify.GetOrDefault<FVector?>("Impulse") is { } v ? new JArray(v.X, v.Y, v.Z) : new JArray(0, 0, 0),
-                        ["Mask"] = rid,
+                        ["Mask"] = maskPath,
                         ["ShowLimb"] = notify.GetOrDefault<bool>("bShowLimbAfterDetach"),
                     },
                     "SCLimbMeshSwapAnimNotify" => new JObject

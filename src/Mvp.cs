@@ -426,8 +426,8 @@ internal static class Mvp
 
     /// <summary>
     /// An expression-bodied property, so each access builds a new array, and callers may change the
-    /// result without affecting later reads. Because nothing is stored, fields declared above, such
-    /// as CounselorAnims and KeepRoot's sources, can spread it regardless of declaration order.
+    /// result without affecting later reads. Because nothing is stored, members such as CounselorAnims
+    /// and KeepRoot can spread it regardless of declaration order.
     /// </summary>
     public static string[] CounselorHiding => [
         // counselor hidespot montages: closet/outhouse/bed/tent enter, idle, and exit poses
@@ -520,9 +520,9 @@ internal static class Mvp
     static string[] WindowMoves => ["/Game/Characters/Counselors/Base/Female/Animation/Interaction/Windows/f_normal_stand_window_climb_01", "/Game/Characters/Counselors/Base/Female/Animation/Interaction/Windows/f_normal_stand_window_dive", "/Game/Characters/Counselors/Base/Shared/Interaction/Window/AM_normal_stand_window_jump"];
 
     /// <summary>
-    /// Every entry here also appears in CounselorAnims or KillerAnims. The paired kills, hiding
-    /// montages, car seat moves, door, window and repair moves come from the counselor list, and
-    /// the two car grabs are split one per side. Repair and door paths are built from Female, so
+    /// Every entry here also appears in CounselorAnims or KillerAnims. The paired kills and hiding
+    /// montages come from both lists, each half from its side; car seat moves, door, window and
+    /// repair moves come from the counselor list, and the two car grabs are split one per side. Repair and door paths are built from Female, so
     /// the match holds only while the built strings equal the literals there. The union is rebuilt
     /// on every access and no repeats are removed.
     /// </summary>

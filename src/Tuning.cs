@@ -14,7 +14,7 @@ using Newtonsoft.Json.Linq;
 // that build, so its exe constants have to be copied by hand).
 internal static class Tuning
 {
-    // the exe's own copies of blueprint defaults, in file order
+    // the exe's own copies of blueprint defaults
     private static readonly (string Key, ulong Va, string Expect)[] ExeFloats =
     {
         ("rage_unlock_time", 0x1403E0CC0, "c78750130000"),
@@ -144,7 +144,7 @@ internal static class Tuning
     {
         var data = File.ReadAllBytes(exe);
         var pe = BitConverter.ToInt32(data, 0x3C);
-        // PE32+ layout: e_lfanew sits at 0x3C, followed by a 4-byte signature and a 20-byte file
+        // PE32+ layout: e_lfanew at 0x3C points at a 4-byte signature and a 20-byte file
         // header. The optional header therefore starts at pe + 24, with its 64-bit ImageBase at
         // offset 24 within it.
         var imageBase = BitConverter.ToUInt64(data, pe + 24 + 24);
@@ -180,7 +180,7 @@ internal static class Tuning
 
         // returns the file offset of the value right after the expected bytes, or null after
         // counting one more fallback.
-        long? At(string name, ulong va, string expect)
+        long? ValueOffset(string name, ulong va, string expect)
         {
             var pos = FileOff(va);
             var expected = Convert.FromHexString(expect);
@@ -198,11 +198,11 @@ internal static class Tuning
         }
 
         foreach (var (name, va, expect) in ExeFloats)
-            c[name] = At(name, va, expect) is { } p ? (object)(double)BitConverter.ToSingle(data, (int)p) : KnownConstants[name];
+            c[name] = ValueOffset(name, va, expect) is { } p ? (double)BitConverter.ToSingle(data, (int)p) : KnownConstants[name];
         foreach (var (name, va, expect) in ExeInts)
-            c[name] = At(name, va, expect) is { } p2 ? (object)(long)BitConverter.ToInt32(data, (int)p2) : KnownConstants[name];
+            c[name] = ValueOffset(name, va, expect) is { } p ? (long)BitConverter.ToInt32(data, (int)p) : KnownConstants[name];
         foreach (var (name, va, expect) in ExeFlags)
-            c[name] = At(name, va, expect) is { } p3 ? (object)(data[p3] != 0) : KnownConstants[name];
+            c[name] = ValueOffset(name, va, expect) is { } p ? data[p] != 0 : KnownConstants[name];
         if (fallback > 0)
             Console.Error.WriteLine($"warning: {fallback} of the exe's constants aren't readable in " +
                                     "this build (its code is encrypted on disk); using the January 2025 build's values for them");
@@ -245,8 +245,8 @@ internal static class Tuning
         /// First throws InvalidOperationException when no export matches; an export without a Name
         /// counts as "".
         /// </summary>
-        public static JObject Export(JArray exports, Func<string, bool> name) =>
-            (JObject)exports.First(e => name(((string?)e["Name"]) ?? ""));
+        public static JObject Export(JArray exports, Func<string, bool> nameMatches) =>
+            (JObject)exports.First(e => nameMatches(((string?)e["Name"]) ?? ""));
 
         /// <summary>
         /// the class default object is the export whose name starts with Default__.
@@ -294,7 +294,7 @@ internal static class Tuning
         // seven slots, one per entry of StatNames. {"BaseValue": 2, "StatModifiers[3]": 0.5} gives
         // base 2 and modifiers [0,0,0,0.5,0,0,0]. An unindexed StatModifiers is slot 0, and an
         // index of 7 or more throws.
-        var mods = new double[7];
+        var mods = new double[StatNames.Length];
         // a missing or non-object node keeps the passed base and all-zero modifiers.
         if (node is JObject o)
             foreach (var (k, v) in o)
@@ -313,8 +313,8 @@ internal static class Tuning
         // "SummerCamp/Content/UI/Foo.Foo" becomes "UI/Foo"; a path without a '.' throws
         // ArgumentOutOfRangeException.
         s = s[..s.LastIndexOf('.')];
-        const string static_prefix = "SummerCamp/Content/";
-        return s.StartsWith(static_prefix) ? s[static_prefix.Length..] : s;
+        const string contentPrefix = "SummerCamp/Content/";
+        return s.StartsWith(contentPrefix) ? s[contentPrefix.Length..] : s;
     }
 
     private static string? RefName(JToken? r)
@@ -374,23 +374,22 @@ internal static class Tuning
         var animDef = rd.Cdo("Characters/Counselors/Base/Base_Counselor_AnimBP");
         // the cast only holds for float constants; an int or flag key here throws
         // InvalidCastException.
-        double CK(string k) => (double)c[k];
+        double Const(string k) => (double)c[k];
         // Ch reads whatever object ch holds when it runs, so ch has to be assigned, as in the loop
         // below, before any Ch call.
         JObject? ch = null; // positional accessors over the current default object
         double Ch(string n, int i = 0) => Num(P(ch!, n, i));
         // curves are keyed by asset file name alone, so these and the fear distance curves share
         // one table, and the first package with a given name is the one kept.
-        JObject outKeys = curves; // shared with the fear events' curves
-        JObject SV(string name, double @base = 0) => StatValue(P(d, name)!, @base);
-        double SN(string name, string konst) => F(d, name, CK(konst));
+        JObject StatOf(string name, double @base = 0) => StatValue(P(d, name)!, @base);
+        double PropOrConst(string name, string constKey) => F(d, name, Const(constKey));
         JToken CurveRef(string name)
         {
             var rel = RefPath(P(d, name));
             // no reference writes a JSON null, so the key is still present.
             if (rel is null) return JValue.CreateNull();
             var asset = rel[(rel.LastIndexOf('/') + 1)..];
-            if (outKeys[asset] is null) outKeys[asset] = CurveKeys(rd, rel);
+            if (curves[asset] is null) curves[asset] = CurveKeys(rd, rel);
             return asset;
         }
         JObject AnimRef(string name, JObject? props = null)
@@ -404,38 +403,38 @@ internal static class Tuning
 
         // slots follow StatNames, so 0 is Strength and 5 is Composure; with the fallback values
         // that is base 2.5, Strength 15, Composure 15.
-        var modifiers = new double[7];
-        modifiers[0] = CK("grabbed_refill_strength");
-        modifiers[5] = CK("grabbed_refill_composure");
+        var modifiers = new double[StatNames.Length];
+        modifiers[0] = Const("grabbed_refill_strength");
+        modifiers[5] = Const("grabbed_refill_composure");
         var defaults = new JObject
         {
-            ["max_walk_speed"] = CK("max_walk_speed"),
-            ["max_walk_speed_crouched"] = CK("max_walk_speed_crouched"),
-            ["max_slow_run_speed"] = CK("max_slow_run_speed"),
-            ["max_run_speed"] = CK("max_run_speed"),
-            ["max_sprint_speed"] = CK("max_sprint_speed"),
-            ["max_combat_speed"] = CK("max_combat_speed"),
+            ["max_walk_speed"] = Const("max_walk_speed"),
+            ["max_walk_speed_crouched"] = Const("max_walk_speed_crouched"),
+            ["max_slow_run_speed"] = Const("max_slow_run_speed"),
+            ["max_run_speed"] = Const("max_run_speed"),
+            ["max_sprint_speed"] = Const("max_sprint_speed"),
+            ["max_combat_speed"] = Const("max_combat_speed"),
             ["max_swim_speed"] = Num(moveDef["MaxSwimSpeed"]!),
             ["max_acceleration"] = Num(moveDef["MaxAcceleration"]!),
-            ["dodging_speed_mod"] = SN("DodgingSpeedMod", "dodging_speed_mod"),
-            ["stumbling_speed_mod"] = SN("StumblingSpeedMod", "stumbling_speed_mod"),
-            ["water_speed_mod"] = SN("WaterSpeedMod", "water_speed_mod"),
-            ["speed_stat_mod"] = SV("SpeedStatMod"),
-            ["stamina_max"] = CK("stamina_max"),
+            ["dodging_speed_mod"] = PropOrConst("DodgingSpeedMod", "dodging_speed_mod"),
+            ["stumbling_speed_mod"] = PropOrConst("StumblingSpeedMod", "stumbling_speed_mod"),
+            ["water_speed_mod"] = PropOrConst("WaterSpeedMod", "water_speed_mod"),
+            ["speed_stat_mod"] = StatOf("SpeedStatMod"),
+            ["stamina_max"] = Const("stamina_max"),
             ["stamina_min_threshold"] = F(d, "StaminaMinThreshold", 0),
             ["stamina_deplete_rate"] = F(d, "StaminaDepleteRate", 0),
-            ["stamina_refill_rate"] = SV("StaminaRefillRate"),
-            ["stamina_idle_modifier"] = SN("StaminaIdleModifier", "stamina_idle_modifier"),
-            ["stamina_hiding_modifier"] = SN("StaminaHidingModifier", "stamina_hiding_modifier"),
+            ["stamina_refill_rate"] = StatOf("StaminaRefillRate"),
+            ["stamina_idle_modifier"] = PropOrConst("StaminaIdleModifier", "stamina_idle_modifier"),
+            ["stamina_hiding_modifier"] = PropOrConst("StaminaHidingModifier", "stamina_hiding_modifier"),
             ["stamina_walking_modifier"] = F(d, "StaminaWalkingModifier", 0),
             ["stamina_running_modifier"] = F(d, "StaminaRunningModifier", 0),
-            ["stamina_sprinting_modifier"] = SN("StaminaSprintingModifier", "stamina_sprinting_modifier"),
+            ["stamina_sprinting_modifier"] = PropOrConst("StaminaSprintingModifier", "stamina_sprinting_modifier"),
             ["stamina_swimming_modifier"] = F(d, "StaminaSwimmingModifier", 0),
             ["stamina_crouching_modifier"] = F(d, "StaminaCrouchingModifier", 0),
-            ["stamina_stat_mod"] = SV("StaminaStatMod"),
+            ["stamina_stat_mod"] = StatOf("StaminaStatMod"),
             ["grabbed_stamina_refill"] = new JObject
             {
-                ["base"] = CK("grabbed_refill_base"),
+                ["base"] = Const("grabbed_refill_base"),
                 ["modifiers"] = new JArray(modifiers),
             },
             ["stamina_fear_curve"] = CurveRef("StaminaFearRefillModifier"),
@@ -445,19 +444,19 @@ internal static class Tuning
             ["jason_near_max_range"] = F(d, "JasonNearMaxRange", 0),
             ["health"] = new JObject
             {
-                ["max_health"] = CK("max_health"),
-                ["blocking_damage_mod"] = SV("BlockingDamageMod", CK("blocking_damage_mod_base")),
+                ["max_health"] = Const("max_health"),
+                ["blocking_damage_mod"] = StatOf("BlockingDamageMod", Const("blocking_damage_mod_base")),
             },
             ["combat"] = new JObject
             {
-                ["strength_attack_mod"] = SV("StrengthAttackMod"),
-                ["stun_chance_mod"] = SV("StunChanceMod"),
-                ["hit_killer_stamina_boost"] = SV("HitKillerStaminaBoost", CK("hit_killer_stamina_boost_base")),
-                ["break_free_stamina_boost"] = SV("BreakFreeStaminaBoost", CK("break_free_stamina_boost_base")),
-                ["heavy_attack_modifier"] = SN("HeavyAttackModifier", "heavy_attack_modifier"),
-                ["wounded_stun_mod"] = SN("WoundedStunMod", "wounded_stun_mod"),
-                ["rage_grab_stun_mod"] = SN("RageGrabStunMod", "rage_grab_stun_mod"),
-                ["weapon_durability_mod"] = SV("WeaponDurabilityMod", CK("weapon_durability_mod_base")),
+                ["strength_attack_mod"] = StatOf("StrengthAttackMod"),
+                ["stun_chance_mod"] = StatOf("StunChanceMod"),
+                ["hit_killer_stamina_boost"] = StatOf("HitKillerStaminaBoost", Const("hit_killer_stamina_boost_base")),
+                ["break_free_stamina_boost"] = StatOf("BreakFreeStaminaBoost", Const("break_free_stamina_boost_base")),
+                ["heavy_attack_modifier"] = PropOrConst("HeavyAttackModifier", "heavy_attack_modifier"),
+                ["wounded_stun_mod"] = PropOrConst("WoundedStunMod", "wounded_stun_mod"),
+                ["rage_grab_stun_mod"] = PropOrConst("RageGrabStunMod", "rage_grab_stun_mod"),
+                ["weapon_durability_mod"] = StatOf("WeaponDurabilityMod", Const("weapon_durability_mod_base")),
             },
             ["stumble"] = new JObject
             {
@@ -465,18 +464,18 @@ internal static class Tuning
                 ["stamina_frequency_curve"] = CurveRef("StumbleStaminaFrequency"),
                 ["fear_chance_curve"] = CurveRef("StumbleFearChance"),
                 ["stamina_chance_curve"] = CurveRef("StumbleStaminaChance"),
-                ["stat_mod"] = SV("StumbleStatMod", CK("stumble_stat_mod_base")),
-                ["wounded_chance"] = SN("StumbleWoundedChance", "stumble_wounded_chance"),
-                ["cooldown"] = SN("StumbleCooldown", "stumble_cooldown"),
+                ["stat_mod"] = StatOf("StumbleStatMod", Const("stumble_stat_mod_base")),
+                ["wounded_chance"] = PropOrConst("StumbleWoundedChance", "stumble_wounded_chance"),
+                ["cooldown"] = PropOrConst("StumbleCooldown", "stumble_cooldown"),
                 ["sprint"] = AnimRef("SprintStumbleAnim"),
                 ["run"] = AnimRef("RunStumbleAnim"),
                 ["walk"] = AnimRef("WalkStumbleAnim"),
                 ["out_of_stamina"] = AnimRef("OutOfStaminaStumbleAnim"),
             },
-            ["minigame"] = MinigameSection(rd, c, SV("MinigameSpeedMod", 1.0)),
+            ["minigame"] = MinigameSection(rd, c, StatOf("MinigameSpeedMod", 1.0)),
             ["dodge"] = new JObject
             {
-                ["stamina_cost"] = SV("DodgeStaminaCost", CK("dodge_stamina_cost_base")),
+                ["stamina_cost"] = StatOf("DodgeStaminaCost", Const("dodge_stamina_cost_base")),
                 ["left"] = AnimRef("DodgeLeftMontage", animDef),
                 ["right"] = AnimRef("DodgeRightMontage", animDef),
                 ["back"] = AnimRef("DodgeBackMontage", animDef),
@@ -497,7 +496,7 @@ internal static class Tuning
             ch = rd.Cdo(path);
             characters[name] = new JObject
             {
-                ["stats"] = new JArray(Enumerable.Range(0, 7).Select(i => (long)Ch("Stats", i))),
+                ["stats"] = new JArray(Enumerable.Range(0, StatNames.Length).Select(i => (long)Ch("Stats", i))),
             };
         }
         return defaults;
@@ -580,9 +579,9 @@ internal static class Tuning
         const string gameMode = "/Script/SummerCamp.SCGameMode_OfflineBots";
         const string gameState = "/Script/SummerCamp.SCGameState";
         // the loose file under the install folder wins over the packed copy.
-        var inPak = Path.Combine(game, "SummerCamp", "Config", "DefaultGame.ini");
-        var ini = File.Exists(inPak)
-            ? File.ReadAllText(inPak)
+        var looseIni = Path.Combine(game, "SummerCamp", "Config", "DefaultGame.ini");
+        var ini = File.Exists(looseIni)
+            ? File.ReadAllText(looseIni)
             : System.Text.Encoding.UTF8.GetString(provider.Files["SummerCamp/Config/DefaultGame.ini"].Read());
         // falls back to the Hunt mode's RoundTime when the offline bots section has none. Either
         // value must be a plain integer, since long.Parse below rejects "900.0".
@@ -621,8 +620,8 @@ internal static class Tuning
     // sorted, because CUE4Parse hands the assets over in hash order and the json should compare too
     private static IEnumerable<string> Folder(IFileProvider provider, string rel)
     {
-        const string static_prefix = "SummerCamp/Content/";
-        var prefix = $"{static_prefix}{rel}/";
+        const string contentPrefix = "SummerCamp/Content/";
+        var prefix = $"{contentPrefix}{rel}/";
         // only direct children of the folder count. The prefix match ignores case but the sort
         // doesn't, and names keep the key's own casing.
         return provider.Files.Keys
@@ -651,13 +650,13 @@ internal static class Tuning
         // the exe is read first, so an unsupported build stops before any asset is loaded.
         var c = ReadExeConstants(Path.Combine(game, "SummerCamp", "Binaries", "Win64", "SummerCamp.exe"));
         var rd = new Reader(provider);
-        var stalk = rd.Cdo("Characters/Killers/Jason/Base/Jason_Base");
+        var jasonBase = rd.Cdo("Characters/Killers/Jason/Base/Jason_Base");
         // all four slots of each ability array must be present, or Num throws.
         var killer = new JObject
         {
-            ["unlock_time"] = new JArray(Enumerable.Range(0, 4).Select(i => Num(P(stalk, "AbilityUnlockTime", i)!))),
-            ["recharge_time"] = new JArray(Enumerable.Range(0, 4).Select(i => Num(P(stalk, "AbilityRechargeTime", i)!))),
-            ["raged_recharge_modifier"] = Num(P(stalk, "RagedRechargeTimeModifier")!),
+            ["unlock_time"] = new JArray(Enumerable.Range(0, 4).Select(i => Num(P(jasonBase, "AbilityUnlockTime", i)!))),
+            ["recharge_time"] = new JArray(Enumerable.Range(0, 4).Select(i => Num(P(jasonBase, "AbilityRechargeTime", i)!))),
+            ["raged_recharge_modifier"] = Num(P(jasonBase, "RagedRechargeTimeModifier")!),
             ["rage_unlock_time"] = (double)c["rage_unlock_time"],
         };
         // fear events, with each distance curve kept once
@@ -669,10 +668,10 @@ internal static class Tuning
             var ev = new JObject();
             // decrease_when_active is a bool defaulting to false; every other field is a number
             // defaulting to 0.
-            foreach (var (scFear, want) in FearFields)
-                ev[want] = want == "decrease_when_active"
-                    ? (JToken)((bool?)P(props, scFear) ?? false)
-                    : (P(props, scFear) is { } value ? Num(value) : 0.0);
+            foreach (var (property, key) in FearFields)
+                ev[key] = key == "decrease_when_active"
+                    ? (JToken)((bool?)P(props, property) ?? false)
+                    : (P(props, property) is { } value ? Num(value) : 0.0);
             // written as null first so every event carries the key.
             ev["distance_curve"] = null;
             if (RefPath(P(props, "FearDistanceCurve")) is { } rel)
