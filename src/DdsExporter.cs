@@ -15,13 +15,13 @@ static class DdsExporter {
         int written = 0, skipped = 0;
         var formats = new Dictionary<string, int>();
         var texAddr = new SortedDictionary<string, string[]>();
-        foreach (var pngPath in Directory.EnumerateFiles(texRoot, "*.png", SearchOption.AllDirectories)
+        foreach (var imagePath in Directory.EnumerateFiles(texRoot, "*.png", SearchOption.AllDirectories)
                      .Concat(Directory.EnumerateFiles(texRoot, "*.hdr", SearchOption.AllDirectories))) {
-            var assetPath = Path.GetRelativePath(root, pngPath).Replace(Path.DirectorySeparatorChar, '/');
+            var assetPath = Path.GetRelativePath(root, imagePath).Replace(Path.DirectorySeparatorChar, '/');
             // Both extensions have four characters, so this strips either one:
             // "SummerCamp/A/B.hdr" becomes the package path "SummerCamp/A/B".
             var key = assetPath[..^".png".Length];
-            var ddsPath = Path.ChangeExtension(pngPath, ".dds");
+            var ddsPath = Path.ChangeExtension(imagePath, ".dds");
             UTexture2D? tex;
             UTextureCube? cube = null;
             try {
@@ -89,7 +89,7 @@ static class DdsExporter {
         for (int i = 0; i < 5; i++) o.Write(0u);
         o.Write(0x401008u);  // DDSCAPS_TEXTURE|MIPMAP|COMPLEX
         for (int i = 0; i < 4; i++) o.Write(0u);
-        o.Write((uint)dxgi.Value);
+        o.Write(dxgi.Value);
         o.Write(3u);    // D3D10_RESOURCE_DIMENSION_TEXTURE2D
         o.Write(0u);
         o.Write(1u);

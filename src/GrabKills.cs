@@ -20,7 +20,7 @@ internal static class GrabKills {
         foreach (var array in new[] { "NonWeaponGrabKills", "WeaponGrabKills" }) {
             // A missing default object yields an empty list. A kill that throws is logged and
             // skipped, so one bad asset cannot stop the rest.
-            foreach (var k in ((AbstractPropertyHolder)cdo)?.GetOrDefault(array, Array.Empty<FPackageIndex>()) ?? Array.Empty<FPackageIndex>()) {
+            foreach (var k in cdo?.GetOrDefault(array, Array.Empty<FPackageIndex>()) ?? Array.Empty<FPackageIndex>()) {
                 try {
                     var g = Resolve(provider, k);
                     if (g != null) cache.Add(g);
@@ -41,7 +41,7 @@ internal static class GrabKills {
         var bp = k.Load<UBlueprintGeneratedClass>();
         var cdo = bp?.ClassDefaultObject.Load();
         if (cdo == null) return null;
-        var klass = bp.GetPathName().Split('.')[0].TrimStart('/');
+        var classPath = bp.GetPathName().Split('.')[0].TrimStart('/');
         var component = Obj("ContextKillComponent");
         // The interactor's (the killer's) montage fills the His fields and the victim's fills the Hers fields.
         var his = Montage("InteractorSpecialClass");
@@ -54,7 +54,7 @@ internal static class GrabKills {
         w = string.IsNullOrEmpty(w) || w == "None" ? "" : w.Split('.')[^1];
         var info = component?.GetOrDefault<FPackageIndex>("KillInfo")?.Load<UBlueprintGeneratedClass>()?.ClassDefaultObject.Load();
         var icon = cdo.GetOrDefault<FPackageIndex>("ContextKillHUDIcon")?.Load<UTexture2D>();
-        return new GrabKill(bp.Name, klass, w,
+        return new GrabKill(bp.Name, classPath, w,
             Str(info, "KillName") ?? bp.Name,
             cdo.GetOrDefault<CUE4Parse.UE4.Objects.Core.i18N.FText>("FriendlyName")?.Text ?? "",
             cdo.GetOrDefault<CUE4Parse.UE4.Objects.Core.i18N.FText>("Description")?.Text ?? "",
@@ -62,12 +62,12 @@ internal static class GrabKills {
             his.Value.Item1, his.Value.Item2, her.Value.Item1, her.Value.Item2);
 
         UObject Obj(string name) =>
-            ((AbstractPropertyHolder)cdo).GetOrDefault<FPackageIndex>(name)?.Load();
+            cdo.GetOrDefault<FPackageIndex>(name)?.Load();
 
         (string, string)? Montage(string prop) {
-            var info = component?.GetOrDefault<FPackageIndex>(prop)?.Load<UBlueprintGeneratedClass>()?.ClassDefaultObject.Load();
-            if (info == null) return null;
-            var montage = info.GetOrDefault<FPackageIndex>("ContextMontage")?.Load<UAnimMontage>();
+            var specialCdo = component?.GetOrDefault<FPackageIndex>(prop)?.Load<UBlueprintGeneratedClass>()?.ClassDefaultObject.Load();
+            if (specialCdo == null) return null;
+            var montage = specialCdo.GetOrDefault<FPackageIndex>("ContextMontage")?.Load<UAnimMontage>();
             if (montage == null) return null;
             // Takes the first segment, across all slots, that loads as an anim sequence. If none
             // does, the montage returns null and the kill is dropped.

@@ -152,8 +152,8 @@ static class NavMeshExporter
             // Skips 16 bytes per bvhN, 12 per bvhS and 2 per poly. With bvhN=10, bvhS=2 and
             // polyN=5 that is 194 bytes.
             r.BaseStream.Seek(bvhN * 16 + bvhS * 12 + polyN * 2, SeekOrigin.Current);
-            int canLen = r.ReadInt32();
-            r.BaseStream.Seek(canLen, SeekOrigin.Current);
+            int compressedLen = r.ReadInt32();
+            r.BaseStream.Seek(compressedLen, SeekOrigin.Current);
             m.Tiles.Add(tile);
         }
         // Any remaining bytes mean the layout was misread.

@@ -29,13 +29,13 @@ static class ParticleExporter
             // Drops the extension, so "Game/FX/P_Fire.uasset" loads as "Game/FX/P_Fire".
             string pkg = key[..^".uasset".Length];
             List<UObject> exports = provider.LoadPackage(pkg).GetExports().ToList();
-            JArray ea = new();
+            JArray exportsJson = new();
             foreach (UObject e in exports)
             {
                 // Round-tripping through JSON gives a JObject. Exports without Properties get an
                 // empty object.
-                JObject props = JObject.Parse(JsonConvert.SerializeObject(e));
-                ea.Add(new JObject { ["Type"] = e.ExportType, ["Name"] = e.Name, ["Props"] = props["Properties"] ?? new JObject() });
+                JObject json = JObject.Parse(JsonConvert.SerializeObject(e));
+                exportsJson.Add(new JObject { ["Type"] = e.ExportType, ["Name"] = e.Name, ["Props"] = json["Properties"] ?? new JObject() });
                 if (e.ExportType == "ParticleModuleRequired")
                 {
                     UObject? mat = e.GetOrDefault<FPackageIndex>("Material")?.Load();
@@ -54,7 +54,7 @@ static class ParticleExporter
                     }
                 }
             }
-            JObject doc = new() { ["Name"] = name, ["Package"] = pkg, ["Exports"] = ea };
+            JObject doc = new() { ["Name"] = name, ["Package"] = pkg, ["Exports"] = exportsJson };
             File.WriteAllText(Path.Combine(pd, name + ".json"), doc.ToString(Formatting.Indented));
             n++;
         }

@@ -24,15 +24,15 @@ static class SequenceExporter
             var loaded = provider.LoadPackage(package).GetExports().Select(e => JObject.Parse(JsonConvert.SerializeObject(e))).ToList();
 
             var root = loaded.FirstOrDefault(e => e["Type"]?.ToString() == "LevelSequence");
-            var core = ResolveExport(root?["Properties"]?["MovieScene"], loaded);
+            var movieScene = ResolveExport(root?["Properties"]?["MovieScene"], loaded);
             // A package without a level sequence is logged and skipped rather than ending the run.
-            if (root is null || core is null)
+            if (root is null || movieScene is null)
             {
                 Console.WriteLine($"{package}: no level sequence");
                 continue;
             }
 
-            var ms = (JObject)core["Properties"]!;
+            var ms = (JObject)movieScene["Properties"]!;
             JObject? refs = root!["Properties"]?["ObjectReferences"] as JObject;
             var tracks = new JArray();
 

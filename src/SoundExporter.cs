@@ -97,7 +97,7 @@ internal class SoundExporter
         }
         // The cue's own class (Music, SFX, Amb, ...) decides which sound mix's group
         // adjusts its volume.
-        var classRef = ((AbstractPropertyHolder)cue).GetOrDefault<FPackageIndex?>("SoundClassObject");
+        var classRef = cue.GetOrDefault<FPackageIndex?>("SoundClassObject");
         var soundClass = classRef is not null ? classRef.Load<UObject>() : null;
         if (soundClass is not null) j["SoundClass"] = soundClass.Name;
         File.WriteAllText(Path.Combine(Dir, $"{name}.json"), j.ToString(Formatting.Indented));
@@ -114,10 +114,10 @@ internal class SoundExporter
         {
             foreach (var export in Provider.LoadPackage(path).GetExports().Where(e => e.ExportType == "SoundClass"))
             {
-                var props = ((AbstractPropertyHolder)export).GetOrDefault<FStructFallback>("Properties");
+                var props = export.GetOrDefault<FStructFallback>("Properties");
                 classes[export.Name] = new JObject
                 {
-                    ["Parent"] = ((AbstractPropertyHolder)export).GetOrDefault<FPackageIndex?>("ParentClass")?.Load<UObject>()?.Name,
+                    ["Parent"] = export.GetOrDefault<FPackageIndex?>("ParentClass")?.Load<UObject>()?.Name,
                     ["Volume"] = props?.GetOrDefault("Volume", 1f) ?? 1f,
                     ["Pitch"] = props?.GetOrDefault("Pitch", 1f) ?? 1f,
                     ["ApplyAmbientVolumes"] = props?.GetOrDefault("bApplyAmbientVolumes", false) ?? false
@@ -136,23 +136,23 @@ internal class SoundExporter
             foreach (var export in Provider.LoadPackage(ToFile(path)).GetExports().Where(e => e.ExportType == "SoundMix"))
             {
                 var classEffects = new JArray();
-                foreach (var effect in ((AbstractPropertyHolder)export).GetOrDefault<FStructFallback[]>("SoundClassEffects", []))
+                foreach (var effect in export.GetOrDefault<FStructFallback[]>("SoundClassEffects", []))
                 {
                     classEffects.Add(new JObject
                     {
-                        ["Class"] = ((AbstractPropertyHolder)effect).GetOrDefault<FPackageIndex?>("SoundClassObject")?.Load<UObject>()?.Name,
-                        ["Volume"] = ((AbstractPropertyHolder)effect).GetOrDefault("VolumeAdjuster", 1f),
-                        ["Pitch"] = ((AbstractPropertyHolder)effect).GetOrDefault("PitchAdjuster", 1f),
-                        ["ApplyToChildren"] = ((AbstractPropertyHolder)effect).GetOrDefault("bApplyToChildren", false)
+                        ["Class"] = effect.GetOrDefault<FPackageIndex?>("SoundClassObject")?.Load<UObject>()?.Name,
+                        ["Volume"] = effect.GetOrDefault("VolumeAdjuster", 1f),
+                        ["Pitch"] = effect.GetOrDefault("PitchAdjuster", 1f),
+                        ["ApplyToChildren"] = effect.GetOrDefault("bApplyToChildren", false)
                     });
                 }
                 // A mix name seen again under another path replaces the earlier entry.
                 mixes[export.Name] = new JObject
                 {
-                    ["InitialDelay"] = ((AbstractPropertyHolder)export).GetOrDefault("InitialDelay", 0f),
-                    ["FadeInTime"] = ((AbstractPropertyHolder)export).GetOrDefault("FadeInTime", 0.2f),
-                    ["Duration"] = ((AbstractPropertyHolder)export).GetOrDefault("Duration", -1f),
-                    ["FadeOutTime"] = ((AbstractPropertyHolder)export).GetOrDefault("FadeOutTime", 0.2f),
+                    ["InitialDelay"] = export.GetOrDefault("InitialDelay", 0f),
+                    ["FadeInTime"] = export.GetOrDefault("FadeInTime", 0.2f),
+                    ["Duration"] = export.GetOrDefault("Duration", -1f),
+                    ["FadeOutTime"] = export.GetOrDefault("FadeOutTime", 0.2f),
                     ["Effects"] = classEffects
                 };
             }
@@ -284,10 +284,10 @@ internal class SoundExporter
         // SetCount gives the list its length so the span below can be written; the counselor paths
         // come first, then Jason's, and paths found in both appear twice.
         CollectionsMarshal.SetCount(list, counselor.Count + jason.Count);
-        Span<string> next = CollectionsMarshal.AsSpan(list);
+        Span<string> listSpan = CollectionsMarshal.AsSpan(list);
         int offset = 0;
-        Span<string> counselorScope = CollectionsMarshal.AsSpan(counselor); counselorScope.CopyTo(next.Slice(offset, counselorScope.Length));     offset += counselorScope.Length;
-        Span<string> jasonScope = CollectionsMarshal.AsSpan(jason); jasonScope.CopyTo(next.Slice(offset, jasonScope.Length));     offset += jasonScope.Length;
+        Span<string> counselorSpan = CollectionsMarshal.AsSpan(counselor); counselorSpan.CopyTo(listSpan.Slice(offset, counselorSpan.Length));     offset += counselorSpan.Length;
+        Span<string> jasonSpan = CollectionsMarshal.AsSpan(jason); jasonSpan.CopyTo(listSpan.Slice(offset, jasonSpan.Length));     offset += jasonSpan.Length;
         return list;
     }
 
@@ -300,7 +300,7 @@ internal class SoundExporter
         // The .uasset bytes come first and the .uexp bytes after them, so an export's SerialOffset
         // indexes straight into this combined array.
         var data = Provider.SavePackage(file).OrderBy(f => f.Key.EndsWith(".uexp")).SelectMany(f => f.Value).ToArray();
-        var byName = new List<string>();
+        var soundPaths = new List<string>();
         var byFunction = new JObject();
         foreach (var functionName in FootstepFunctions)
         {
@@ -317,7 +317,7 @@ internal class SoundExporter
             foreach (var (states, fallback) in Switches(body))
             {
                 var names = states.Select(static c => c is null ? null : NameOf(c)).ToList();
-                byName.AddRange(states.Where(static c => c is not null)!);
+                soundPaths.AddRange(states.Where(static c => c is not null)!);
                 var female = names.Count(static n => n is not null && n.Contains("Female", StringComparison.OrdinalIgnoreCase));
                 // Every name with "Female" also contains "Male", so those are excluded from the
                 // male count.
@@ -331,7 +331,7 @@ internal class SoundExporter
                     ["Surfaces"] = new JArray(names),
                     ["Default"] = fallback is null ? null : NameOf(fallback)
                 });
-                if (fallback is not null) byName.Add(fallback);
+                if (fallback is not null) soundPaths.Add(fallback);
             }
             // When no switch is recognised, every /Game/ path in the raw bytes is listed instead,
             // without grouping.
@@ -339,7 +339,7 @@ internal class SoundExporter
             {
                 var text = Encoding.ASCII.GetString(body);
                 var refs = Regex.Matches(text, @"/Game/[\w/]+\.\w+").Select(static m => m.Value).Distinct().ToList();
-                byName.AddRange(refs);
+                soundPaths.AddRange(refs);
                 byFunction[functionName] = new JArray(refs.Select(NameOf));
             }
             else
@@ -349,7 +349,7 @@ internal class SoundExporter
         }
         File.WriteAllText(Path.Combine(Dir, outName), byFunction.ToString(Formatting.Indented));
         // Full paths, not bare names, so the result can be passed on to Export.
-        return [.. byName.Distinct()];
+        return [.. soundPaths.Distinct()];
     }
 
     // String constants the function stores in its temps: 0F <slot:4> 00 <slot:4> 67 1F
@@ -364,14 +364,14 @@ internal class SoundExporter
             // A match needs 0F at i, zero at i+5, the same 4-byte slot at i+1 and i+6, and 67 1F
             // at i+10; the text starts at i+12.
             if (b[i] != 0x0F || b[i+5] != 0 || b[i+10] != 0x67 || b[i+11] != 0x1F) continue;
-            int dwArg = BitConverter.ToInt32(b, i + 1);
-            if (BitConverter.ToInt32(b, i + 6) != dwArg) continue;
+            int slot = BitConverter.ToInt32(b, i + 1);
+            if (BitConverter.ToInt32(b, i + 6) != slot) continue;
             int nul = Array.IndexOf(b, (byte)0, i + 12);
             if (nul < 0) continue;
             var text = Encoding.ASCII.GetString(b, i + 12, nul - i - 12);
             // An empty string is stored as null, so its state shows as null in the table. A slot
             // assigned again later overwrites the earlier text.
-            temps[dwArg] = text.Length == 0 ? null : text;
+            temps[slot] = text.Length == 0 ? null : text;
         }
         return temps;
     }

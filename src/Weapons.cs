@@ -79,7 +79,7 @@ static class Weapons
                 {
                     UBlueprintGeneratedClass class_ = provider.LoadPackageObject<UBlueprintGeneratedClass>(path);
 
-                    Attack Montage(string prop)
+                    Attack AttackOf(string prop)
                     {
                         // Only the first section whose AttackMontage loads is used. Recoil and
                         // impact come from that same section.
@@ -107,12 +107,12 @@ static class Weapons
                         }
                     }
 
-                    var light = Montage("NeutralAttack");   // the light combo
-                    var heavy = Montage("ForwardAttack");   // the heavy ("forward") combo
+                    var light = AttackOf("NeutralAttack");   // the light combo
+                    var heavy = AttackOf("ForwardAttack");   // the heavy ("forward") combo
                     // The mesh may be set on the component's template rather than on the
                     // component, hence Inherited.
                     var mesh = ClassValue<FPackageIndex>(class_, "ItemMesh3P")?.Load()
-                        is { } body ? Inherited<FPackageIndex>(body, "StaticMesh")?.Load<UStaticMesh>() : null;
+                        is { } meshComponent ? Inherited<FPackageIndex>(meshComponent, "StaticMesh")?.Load<UStaticMesh>() : null;
 
                     FStructFallback? stats = ClassValue<FStructFallback>(class_, "WeaponStats");
                     UObject? idle = ClassValue<FPackageIndex>(class_, "CombatIdleAsset")?.Load();

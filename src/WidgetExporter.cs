@@ -48,13 +48,13 @@ internal class WidgetExporter(IFileProvider provider, string outDir, Action<UObj
                 wanted.Add(m.Groups[1].Value);
 
         // A sorted map keeps the key order of textures.json the same from run to run.
-        var out_ = new SortedDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        var textures = new SortedDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         foreach (string path in provider.Files.Keys.Where(k => k.EndsWith(".uasset", StringComparison.OrdinalIgnoreCase)))
         {
             string name = Path.GetFileNameWithoutExtension(path);
             // Matching is by file name only. When two folders hold the same name, the first
             // package the provider lists wins.
-            if (!wanted.Contains(name) || out_.ContainsKey(name)) continue;
+            if (!wanted.Contains(name) || textures.ContainsKey(name)) continue;
             // LoadPackage takes the path without the .uasset extension.
             string rel = path[..^".uasset".Length];
             try
@@ -63,14 +63,14 @@ internal class WidgetExporter(IFileProvider provider, string outDir, Action<UObj
                 // Packages without a Texture2D export are skipped and left out of the JSON.
                 if (t == null) continue;
                 queue(t);
-                out_[name] = rel + ".png";
+                textures[name] = rel + ".png";
             }
             catch (Exception e) { Console.WriteLine($"texture {name}: {e.Message}"); }
         }
         // textures.json is written even when no texture matched.
         Directory.CreateDirectory(Dir);
-        File.WriteAllText(Path.Combine(Dir, "textures.json"), JsonConvert.SerializeObject(out_, Formatting.Indented));
-        return out_.Count;
+        File.WriteAllText(Path.Combine(Dir, "textures.json"), JsonConvert.SerializeObject(textures, Formatting.Indented));
+        return textures.Count;
     }
 
     /// <summary>
@@ -120,9 +120,9 @@ internal class WidgetExporter(IFileProvider provider, string outDir, Action<UObj
             }
         }
         var kids = new JArray();
-        foreach (FPackageIndex root in w.GetOrDefault<FPackageIndex[]>("Slots", []))
+        foreach (FPackageIndex slotRef in w.GetOrDefault<FPackageIndex[]>("Slots", []))
         {
-            UObject? s = root.Load<UObject>();
+            UObject? s = slotRef.Load<UObject>();
             UObject? c = s?.GetOrDefault<FPackageIndex?>("Content")?.Load<UObject>();
             // A slot whose Content does not load is dropped along with its child.
             if (c != null) kids.Add(Node(c, s!, nested));
