@@ -277,8 +277,8 @@ internal static class Enlighten
         var atlas = p.Exports.FirstOrDefault(e => e.Cls == "EnlightenAtlas");
         if (atlas == null) return null;
         var d = p.Data(atlas);
-        var (props2, body) = p.Tags(d);
-        var serialized = Prop(props2, "SerializedData");
+        var (atlasProps, body) = p.Tags(d);
+        var serialized = Prop(atlasProps, "SerializedData");
         if (serialized == null) return null;
         var (ad, _) = p.Tags(serialized);
         var ids = p.StructArray(Prop(ad, "Primitives")).Select(x => Guid(Prop(x, "PrimitiveId"))).ToList();
@@ -575,12 +575,12 @@ internal static class Enlighten
                     continue;
                 }
                 if (e.Cls != "EnlightenSystem") continue;
-                var d2 = p.Data(e);
-                var (props2, body) = p.Tags(d2);
-                var verbatim = d2[body..];
-                var allocations = new JArray(p.StructArray(Prop(props2, "AtlasAllocations")).Select(a =>
+                var systemData = p.Data(e);
+                var (systemProps, body) = p.Tags(systemData);
+                var verbatim = systemData[body..];
+                var allocations = new JArray(p.StructArray(Prop(systemProps, "AtlasAllocations")).Select(a =>
                     new JObject(a.Select(x => new JProperty(x.Name, U32(x.Value, 0))))));
-                var serializedData = Prop(props2, "SerializedData");
+                var serializedData = Prop(systemProps, "SerializedData");
                 var rd = serializedData != null ? p.Tags(serializedData).Props : new List<(string Name, byte[] Value)>();
                 var primitives = new JArray(p.StructArray(Prop(rd, "Primitives")).Select(x => Guid(Prop(x, "PrimitiveId"))));
 
@@ -590,20 +590,20 @@ internal static class Enlighten
                 var gerd = Block(verbatim, GERD);
                 var albedo = Albedo(verbatim);
                 var gevs = Block(verbatim, GEVS);
-                var name2 = $"{pk}.{e.Name}";
+                var stem = $"{pk}.{e.Name}";
                 foreach (var (suffix, bytes) in new[]
                 {
                     ("gesg", gesg), ("geiw", geiw), ("gerd", gerd), ("alb", albedo), ("gevs", gevs),
                 })
                     if (bytes is { Length: > 0 })
-                        File.WriteAllBytes(Path.Combine(dir, $"{name2}.{suffix}.bin"), bytes);
+                        File.WriteAllBytes(Path.Combine(dir, $"{stem}.{suffix}.bin"), bytes);
                 systems.Add(new JObject
                 {
                     ["package"] = pk,
                     ["name"] = e.Name,
-                    ["guid"] = Guid(Prop(props2, "SystemGuid")),
-                    ["width"] = Prop(props2, "Width") is { } wv ? I32(wv, 0) : 0,
-                    ["height"] = Prop(props2, "Height") is { } hv ? I32(hv, 0) : 0,
+                    ["guid"] = Guid(Prop(systemProps, "SystemGuid")),
+                    ["width"] = Prop(systemProps, "Width") is { } wv ? I32(wv, 0) : 0,
+                    ["height"] = Prop(systemProps, "Height") is { } hv ? I32(hv, 0) : 0,
                     ["atlas"] = allocations,
                     ["primitives"] = primitives,
                     ["gesg"] = gesg is { Length: > 0 },
