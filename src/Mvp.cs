@@ -522,9 +522,9 @@ internal static class Mvp
     /// <summary>
     /// Every entry here also appears in CounselorAnims or KillerAnims. The paired kills and hiding
     /// montages come from both lists, each half from its side; car seat moves, door, window and
-    /// repair moves come from the counselor list, and the two car grabs are split one per side. Repair and door paths are built from Female, so
-    /// the match holds only while the built strings equal the literals there. The union is rebuilt
-    /// on every access and no repeats are removed.
+    /// repair moves come from the counselor list, and the two car grabs are split one per side.
+    /// Repair and door paths are built from Female, so the match holds only while the built strings
+    /// equal the literals there. The union is rebuilt on every access and no repeats are removed.
     /// </summary>
     public static string[] KeepRoot => [.. PairedKills, .. CounselorHiding, .. JasonHiding, .. CarSeat, .. CarGrab, .. WindowMoves, .. DoorMoves, .. RepairMoves];
 
